@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+
+namespace Cylerio.ASE.DataModel.Emails
+{
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public class EmailComparer : IComparer<Email>
+    {
+        public int Compare(Email x, Email y)
+        {
+            if (x == null || x.EmailAddress == null)
+            {
+                if (y == null || y.EmailAddress == null)
+                {
+                    return 0;
+                }
+                return -1;
+            }
+
+            if (y == null || y.EmailAddress == null)
+            {
+                return 1;
+            }
+
+            int lengthX = x.EmailAddress.Length;
+            int lengthComparison = lengthX.CompareTo(y.EmailAddress.Length);
+            if (lengthComparison == 0)
+            {
+                return x.EmailAddress.CompareTo(y.EmailAddress);
+            }
+            return lengthComparison;
+        }
+    }
+}

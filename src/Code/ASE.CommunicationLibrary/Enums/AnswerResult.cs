@@ -1,0 +1,11 @@
+using System.Runtime.InteropServices;
+
+namespace Cylerio.ASE.CommunicationLibrary
+{
+    [ComVisible(false)]
+    public enum AnswerResult
+    {
+        Ok,
+        NOk
+    }
+}

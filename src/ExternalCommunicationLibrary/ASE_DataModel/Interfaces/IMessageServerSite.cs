@@ -1,0 +1,11 @@
+using System.Runtime.InteropServices;
+
+namespace Cylerio.ASE.DataModel.Interfaces
+{
+    [ComVisible(false)]
+    public interface IMessageServerSite
+    {
+        int SiteId { get; }
+        string Name { get; }
+    }
+}

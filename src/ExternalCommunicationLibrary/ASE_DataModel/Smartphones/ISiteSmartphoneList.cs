@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+
+namespace Cylerio.ASE.DataModel.Smartphones
+{
+    [ComVisible(false)]
+    public interface ISiteSmartphoneList
+    {
+        bool AddSmartphone(string description, string kind, string uniqueIdentifier, string deviceId, string deviceName, string appId, string appVersion, object oLatitude, object oLongitude, object oRadius, string locationDateTime, string pushId, string smartphoneUniqueAppName, DataModel.DataObject.SiteList msSiteIdList, string countryCode, string languageCode);
+    }
+}

@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+namespace Cylerio.ASE.DataModel.Smartphones
+{
+    [ComVisible(false)]
+    public enum SmartphoneKind
+    {
+        Iphone,
+        Android,
+        WindowsApp,
+        WindowsPhone
+    }
+}

@@ -1,0 +1,374 @@
+namespace Cylerio.ASE.DataModel.Sms.Gateways
+{
+    using Cylerio.ASE.CommonLibrary;
+    using Cylerio.CommonLibrary.Logging;
+    using System;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Globalization;
+    using System.IO;
+    using System.Net;
+    using System.Reflection;
+    using System.Runtime.InteropServices;
+    using System.Xml;
+
+    [ComVisible(false)]
+    public class CSoftGateway : Gateway
+    {
+        public enum DeliveryServiceOption
+        {
+            [Description("Economy")]
+            Economy = 0,
+            [Description("Premier")]
+            Premier = 1,
+            [Description("LeastCost")]
+            LeastCost = 2
+        }
+
+        private DeliveryServiceOption deliveryServiceOption;
+
+        public static string DefaultParameters
+        {
+            get
+            {
+                return "<XML><deliveryServiceOption>0</deliveryServiceOption></XML>";
+            }
+        }
+
+        private readonly string[] gateways = new string[2];
+
+        public CSoftGateway(int maxCharsOfSmsMessage)
+            : base(maxCharsOfSmsMessage)
+        {
+            gateways[0] = "www.csoft.co.uk/sendsms";
+            gateways[1] = "www2.csoft.co.uk/sendsms";
+        }
+
+        public static string GetDescription(Enum value)
+        {
+            FieldInfo fi = value.GetType().GetField(value.ToString());
+            var attributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
+
+            if ((attributes != null) && (attributes.Length > 0))
+                return attributes[0].Description;
+            else
+                return value.ToString();
+        }
+
+        public override string DoSmsJob(SmsJob job, IList<ISms> smsJobList, string userName, string password, string from)
+        {
+            var parameters = CreateParametersString(job.Message, smsJobList, userName, password, from);
+            var length = System.Text.Encoding.UTF8.GetByteCount(parameters);
+
+            var gateway = gateways[0];
+            var request = (HttpWebRequest)WebRequest.Create("http://" + gateway);
+            request.KeepAlive = false;
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded; charset=\"utf-8\"";
+            request.ContentLength = length;
+            request.Timeout = 10000;
+
+            var myWriter = new StreamWriter(request.GetRequestStream());
+            myWriter.Write(parameters);
+            myWriter.Close();
+
+            var response = request.GetResponse();
+            var streamReader = new StreamReader(response.GetResponseStream());
+            var result = Convert.ToString(streamReader.ReadToEnd());
+
+            var lines = result.Split(' ');
+            int errorCode;
+            int.TryParse(lines[0], out errorCode);
+            if (errorCode < 1)
+            {
+                result = null;
+            }
+
+            streamReader.Close();
+            response.Close();
+
+            return result;
+        }
+
+        protected override void ReadParameters()
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(parameters))
+                {
+                    var xmlDocument = new XmlDocument();
+                    xmlDocument.LoadXml(parameters);
+
+                    var element = xmlDocument.DocumentElement;
+
+                    if (element != null)
+                    {
+                        foreach (XmlElement el in element)
+                        {
+                            if (el.Name == "deliveryServiceOption")
+                            {
+                                deliveryServiceOption = (DeliveryServiceOption)int.Parse(el.InnerText);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.LogException(e);
+            }
+        }
+
+        protected override string CreateParametersString(string message, IList<ISms> numbers, string userName, string password, string from)
+        {
+            var decMsg = DecodeMessage(message);
+
+            var msisdnsStr = "Username=" + userName +
+                                "&PIN=" + password +
+                                "&SendTo=";
+            for (var n = 0; n < numbers.Count; n++)
+            {
+                var number = numbers[n];
+                msisdnsStr += number.PhoneNumber;
+                if (n < numbers.Count - 1)
+                    msisdnsStr += ",";
+            }
+
+            var parameters = msisdnsStr;
+            parameters += "&Message=" + decMsg;
+            parameters += "&DeliveryServiceOption=" + GetDescription(deliveryServiceOption);
+
+            return parameters;
+        }
+
+        private static string DecodeMessage(string msg)
+        {
+            var decMsg = "";
+            for (var i = 0; i < msg.Length; i++)
+            {
+                var letter = msg.Substring(i, 1);
+                switch (letter)
+                {
+                    case " ":
+                        letter = "%20";
+                        break;
+                    case "+":
+                        letter = "%2B";
+                        break;
+                    case "#":
+                        letter = "%23";
+                        break;
+                    case "%":
+                        letter = "%25";
+                        break;
+                    case "&":
+                        letter = "%26";
+                        break;
+                    case ",":
+                        letter = "%2C";
+                        break;
+                    case ".":
+                        letter = "%2E";
+                        break;
+                    case "/":
+                        letter = "%2F";
+                        break;
+                    case ":":
+                        letter = "%3A";
+                        break;
+                    case ";":
+                        letter = "%3B";
+                        break;
+                    case "<":
+                        letter = "%3C";
+                        break;
+                    case "=":
+                        letter = "%3D";
+                        break;
+                    case ">":
+                        letter = "%3E";
+                        break;
+                    case "?":
+                        letter = "%3F";
+                        break;
+                    case "¡":
+                        letter = "%A1";
+                        break;
+                    case "£":
+                        letter = "%A3";
+                        break;
+                    default:
+                        break;
+                }
+                decMsg += letter;
+            }
+            return decMsg;
+        }
+    }
+
+    [ComVisible(false)]
+    public class CMGateway : Gateway
+    {
+        private int customerId;
+
+        public static string DefaultParameters
+        {
+            get
+            {
+                return "<XML><customerid>0</customerid></XML>";
+            }
+        }
+
+        public CMGateway(int maxCharsOfSmsMessage)
+            : base(maxCharsOfSmsMessage)
+        {
+            this.gateway = "http://smssgateway.clubmessage.nl/CM/Gateway.ashx";
+        }
+
+        protected override void ReadParameters()
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(parameters))
+                {
+                    var xmlDocument = new XmlDocument();
+                    xmlDocument.LoadXml(parameters);
+
+                    var element = xmlDocument.DocumentElement;
+
+                    if (element != null)
+                    {
+                        foreach (XmlElement el in element)
+                        {
+                            if (el.Name == "customerid")
+                            {
+                                customerId = int.Parse(el.InnerText);
+                            }
+                            if (el.Name == "url")
+                            {
+                                gateway = el.InnerText;
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.LogException(e);
+            }
+        }
+
+        public override string DoSmsJob(SmsJob job, IList<ISms> smsJobList, string userName, string password, string from)
+        {
+            var parameters = CreateParametersString(job.Message, smsJobList, userName, password, from);
+
+            if (Constants.LogSms)
+            {
+                string extraString = "";
+                if (_networkSettings.AuthenticationSettings != null)
+                {
+                    extraString += " " + _networkSettings.AuthenticationSettings;
+                }
+                if (_networkSettings.ProxySettings != null)
+                {
+                    extraString += " " + _networkSettings.ProxySettings;
+                }
+                Logger.LogInformation("Gateway: " + gateway + "; Xml: " + CreateParametersString(job.Message, smsJobList, userName, "****", from) + extraString);
+            }
+
+            if (!Constants.SimulateSmsSending)
+            {
+                var bytes = System.Text.Encoding.UTF8.GetBytes(parameters);
+                // Create the web request
+                var request = (HttpWebRequest)HttpWebRequest.Create(gateway);
+                // Set values for the request back
+                request.ContentLength = bytes.Length;
+                request.Method = "POST";
+                request.ContentType = "text/xml";
+                request.Timeout = 10000;
+                request.Credentials = CreateCredentials(_networkSettings.AuthenticationSettings);
+                request.Proxy = CreateProxy(_networkSettings.ProxySettings);
+
+                // Write the request parameters into the request
+                using (Stream stream = request.GetRequestStream())
+                {
+                    stream.Write(bytes, 0, bytes.Length);
+                    stream.Close();
+                }
+
+                // Do the request to get the response
+                var response = request.GetResponse();
+                string textReturned;
+                string returnedXml;
+                using (var streamReader = new StreamReader(response.GetResponseStream()))
+                {
+                    textReturned = streamReader.ReadToEnd();
+                    returnedXml = Convert.ToString(textReturned);
+                    if (Constants.LogSms)
+                    {
+                        Logger.LogInformation("Result From Gateway: " + returnedXml);
+                    }
+                    streamReader.Close();
+                }
+
+                response.Close();
+
+                return returnedXml;
+            }
+            else
+            {
+                Logger.LogInformation("Simulating sending sms.");
+                return null;
+            }
+        }
+
+        protected override string CreateParametersString(string message, IList<ISms> numbers, string userName, string password, string from)
+        {
+            try
+            {
+                var xmlDoc = new XmlDocument();
+                var xmldecl = xmlDoc.CreateNode(XmlNodeType.XmlDeclaration, "", null);
+                xmlDoc.AppendChild(xmldecl);
+                var messagesEl = xmlDoc.CreateElement("MESSAGES");
+                messagesEl.SetAttribute("PID", "25");
+                xmlDoc.AppendChild(messagesEl);
+
+                var customerEl = xmlDoc.CreateElement("CUSTOMER");
+                customerEl.SetAttribute("ID",
+                                        customerId.ToString(
+                                            CultureInfo.CurrentCulture.NumberFormat));
+                messagesEl.AppendChild(customerEl);
+
+                customerEl = xmlDoc.CreateElement("USER");
+                customerEl.SetAttribute("LOGIN", userName);
+                customerEl.SetAttribute("PASSWORD", password);
+                messagesEl.AppendChild(customerEl);
+
+                var messageEl = xmlDoc.CreateElement("MSG");
+                messagesEl.AppendChild(messageEl);
+
+                customerEl = xmlDoc.CreateElement("FROM");
+                customerEl.InnerText = from;
+                messageEl.AppendChild(customerEl);
+
+                customerEl = xmlDoc.CreateElement("BODY");
+                customerEl.InnerText = TrimMessage(message);
+                messageEl.AppendChild(customerEl);
+
+                foreach (var number in numbers)
+                {
+                    customerEl = xmlDoc.CreateElement("TO");
+                    customerEl.InnerText = number.PhoneNumber;
+                    messageEl.AppendChild(customerEl);
+                }
+
+                return xmlDoc.InnerXml;
+            }
+            catch (Exception e)
+            {
+                Logger.LogException(e);
+            }
+            return null;
+        }
+    }
+}
