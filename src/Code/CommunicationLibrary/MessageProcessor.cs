@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Cylerio.ASE.CommonLibrary;
 using Cylerio.ASE.DataModel;
 using Cylerio.ASE.DataModel.Communication;
 using System.Runtime.InteropServices;

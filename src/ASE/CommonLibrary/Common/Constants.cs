@@ -31,6 +31,8 @@ namespace Cylerio.ASE.CommonLibrary
 
         public static Boolean LogEmail = false;
 
+        public static Boolean LogXmlMessages = false;
+
         public static string InstallationPathKeyword = "[InstallationPath]";
 
         public static string WorkFolderPath = "";

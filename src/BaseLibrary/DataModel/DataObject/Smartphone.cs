@@ -301,7 +301,7 @@ namespace Cylerio.ASE.DataModel.Smartphones
                 // Write Group Id tags
                 if (GroupIdList != null && GroupIdList.Count > 0)
                 {
-                    xmlWriter.WriteStartElement(Cylerio.ASE.DataModel.DataObject.TagLibrary.GroupIdListTag);
+                    xmlWriter.WriteStartElement(Cylerio.ASE.DataModel.TagLibrary.GroupIdListTag);
                     foreach (var c in GroupIdList)
                         xmlWriter.WriteElementString("GroupId", c.ToString());
                     xmlWriter.WriteEndElement();

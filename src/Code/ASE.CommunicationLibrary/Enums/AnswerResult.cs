@@ -1,11 +1,12 @@
 using System.Runtime.InteropServices;
 
-namespace Cylerio.ASE.CommunicationLibrary
+namespace Cylerio.ASE.DataModel.Communication
 {
     [ComVisible(false)]
     public enum AnswerResult
     {
         Ok,
-        NOk
+        NOk,
+        Failed
     }
 }
