@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Xml;
-using Master = Cylerio.ASE.DataModel.DataObject.MessageServer;
 using MessageServerSite = Cylerio.ASE.DataModel.DataObject.MessageServerSite;
 using Cylerio.ASE.DataModel;
 using Cylerio.ASE.DataModel.Communication;

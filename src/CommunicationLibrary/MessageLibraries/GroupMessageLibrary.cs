@@ -11,6 +11,8 @@ using Cylerio.ASE.DataModel.DataObject;
 
 namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 {
+    using Message = Cylerio.ASE.DataModel.Communication.Message;
+
     [ComVisible(false)]
     public static class GroupMessageLibrary
     {
@@ -373,7 +375,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
             var messageElement = Message.CreateMessageElement(serverId, messageId, messageName);
 
             var ownerDocument = messageElement.OwnerDocument;
-            StandardAnswerMessage.AddErrorInfo(messageElement, AnswerResult.Ok);
+            StandardAnswerMessage.AddErrorInfo(messageElement, AnswerResult.Ok, null);
 
             if (groupList != null)
             {

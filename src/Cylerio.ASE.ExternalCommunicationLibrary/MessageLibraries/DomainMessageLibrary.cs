@@ -15,6 +15,8 @@ using Constants = Cylerio.ASE.CommonLibrary.Constants;
 
 namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 {
+  using Message = Cylerio.ASE.DataModel.Communication.Message;
+
   [ComVisible(false)]
   public static class DomainMessageLibrary
   {
