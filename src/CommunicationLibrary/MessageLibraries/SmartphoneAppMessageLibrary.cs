@@ -84,7 +84,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                             string name = xmlReader.Name;
                             if (name == DataModel.TagLibrary.SmartphoneAppTag)
                             {
-                                SmartphoneApp smartphoneApp = SmartphoneApp.Deserialize(xmlReader);
+                                SmartphoneApp smartphoneApp = SmartphoneApp.Deserialize(xmlReader.ReadSubtree());
                                 if (smartphoneApp != null)
                                 {
                                     smartphoneAppList.Add(smartphoneApp);
@@ -155,7 +155,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                             case XmlNodeType.Element:
                                 if (xmlReader.Name == DataModel.TagLibrary.SmartphoneAppTag)
                                 {
-                                    smartphoneApp = SmartphoneApp.Deserialize(xmlReader);
+                                    smartphoneApp = SmartphoneApp.Deserialize(xmlReader.ReadSubtree());
                                 }
                                 break;
                         }
@@ -278,7 +278,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                             case XmlNodeType.Element:
                                 if (xmlReader.Name == DataModel.TagLibrary.SmartphoneAppTag)
                                 {
-                                    SmartphoneApp smartphoneApp = SmartphoneApp.Deserialize(xmlReader);
+                                    SmartphoneApp smartphoneApp = SmartphoneApp.Deserialize(xmlReader.ReadSubtree());
                                     if (smartphoneApp != null)
                                     {
                                         smartphoneAppList.Add(smartphoneApp);

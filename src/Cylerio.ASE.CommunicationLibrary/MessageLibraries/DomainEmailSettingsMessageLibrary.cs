@@ -71,7 +71,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                         if (nodeType == XmlNodeType.Element & xmlReader.Name == "DomainEmailSettings")
                         {
                             domainEmailSettings = new DomainEmailSettings();
-                            domainEmailSettings.DeSerializeObject(xmlReader);
+                            domainEmailSettings.DeSerializeObject(xmlReader.ReadSubtree());
                         }
                     }
                     catch (Exception ex)

@@ -13,6 +13,8 @@ using Cylerio.ASE.DataModel.Alerts;
 
 namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 {
+    using Message = Cylerio.ASE.DataModel.Communication.Message;
+
     [ComVisible(false)]
     public class SmartphoneMessageLibrary
     {

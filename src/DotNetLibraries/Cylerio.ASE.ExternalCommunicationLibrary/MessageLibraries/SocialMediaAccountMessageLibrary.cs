@@ -10,6 +10,8 @@ using System.Runtime.InteropServices;
 using System.Xml;
 namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 {
+    using Message = Cylerio.ASE.DataModel.Communication.Message;
+
     [ComVisible(false)]
     public class SocialMediaAccountMessageLibrary
     {

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Xml;
 using Cylerio.ASE.DataModel.DataObject;
-using Cylerio.ASE.DataModel.Exceptions;
 using Cylerio.ASE.DataModel.Interfaces;
 using Cylerio.CommonLibrary.Logging;
 

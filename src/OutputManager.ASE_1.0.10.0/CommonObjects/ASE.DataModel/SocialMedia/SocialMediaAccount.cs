@@ -174,7 +174,7 @@ namespace Cylerio.ASE.DataModel.SocialMedia
             SocialMediaAccount clone = new SocialMediaAccount(Id,
                                                               Latitude,
                                                               Longitude,
-                                                              null,
+                                                              Radius,
                                                               Description,
                                                               CountryCode,
                                                               LanguageCode,

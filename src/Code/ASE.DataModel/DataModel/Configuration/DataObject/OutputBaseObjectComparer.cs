@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 namespace Cylerio.ASE.DataModel.DataObject
 {
     [ComVisible(false)]
-    public class OutputBaseObjectComparer<T> : IComparer<T> where T : OutputBaseObject, new()
+    public class OutputBaseObjectComparer<T> : IComparer<T> where T : OutputBaseObjectExt, new()
     {
         private readonly bool _compareGroupId;
 

@@ -85,7 +85,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                             case XmlNodeType.Element:
                                 if (xmlReader.Name == Cylerio.ASE.DataModel.TagLibrary.SocialMediaAppTag)
                                 {
-                                    smartphoneApp = SocialMediaApp.Deserialize(xmlReader);
+                                    smartphoneApp = SocialMediaApp.Deserialize(xmlReader.ReadSubtree());
                                 }
                                 break;
                         }
@@ -245,7 +245,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                             case XmlNodeType.Element:
                                 if (xmlReader.Name == Cylerio.ASE.DataModel.TagLibrary.SocialMediaAppTag)
                                 {
-                                    var smartphoneApp = SocialMediaApp.Deserialize(xmlReader);
+                                    var smartphoneApp = SocialMediaApp.Deserialize(xmlReader.ReadSubtree());
                                     if (smartphoneApp != null)
                                     {
                                         smartphoneAppList.Add(smartphoneApp);
