@@ -81,7 +81,7 @@ namespace Cylerio.ASE.DataModel.Configuration
 
         public Template GetTemplate(int templateId)
         {
-            return SmsTemplateList.FirstOrDefault(template => template.Identifier == templateId);
+            return SmsTemplateList.FirstOrDefault(template => template.Id == templateId);
         }
 
         public SmsConfigSettings Clone()

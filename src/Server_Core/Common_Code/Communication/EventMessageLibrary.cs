@@ -8,6 +8,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
     using Cylerio.ASE.DataModel.Alerts;
     using Cylerio.ASE.DataModel.Communication;
     using Cylerio.CommonLibrary.Logging;
+    using Message = Cylerio.ASE.DataModel.Communication.Message;
 
     [ComVisible(false)]
     public static class EventMessageLibrary

@@ -402,6 +402,7 @@ namespace Cylerio.ASE.DataModel.Configuration
             AspClientPort = 0;
             GuiIpAddress = null;
             GuiPort = 0;
+            Version = Cylerio.ASE.CommonLibrary.Constants.CurrentVersion;
             ServerName = Environment.MachineName;
             AseServer = new AseServer(-1, ServerName, IpAddressString, Port);
         }
