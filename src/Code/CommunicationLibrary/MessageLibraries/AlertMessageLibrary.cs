@@ -201,7 +201,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                     inputRoot.SetAttribute("MessageId", messageId);
                 }
 
-            return new Message(serverId, messageId, xml);
+            return new Message(serverId, messageId, inputDocument.InnerXml);
         }
         [SuppressMessage("Microsoft.Reliability", "CA2000:DisposeObjectsBeforeLosingScope")]
         public static StandardAnswerMessage CreateAlertAnswer(string serverId, string messageId, AnswerResult answerResult, List<string> errorList)

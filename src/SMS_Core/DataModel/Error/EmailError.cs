@@ -13,6 +13,9 @@ namespace Cylerio.ASE.DataModel.Errors
         public EmailError(string id, string message, string kind) : base(id, message, kind)
         { }
 
+        public EmailError(string id, string prefix, Exception exception, string kind) : base(id, prefix + FormatException(exception), kind)
+        { }
+
         public EmailError(XmlElement element, string kind) : base(element, kind)
         { }
     }

@@ -76,14 +76,14 @@ namespace Cylerio.ASE.DataModel.Alerts
                 xmlWriter.WriteElementString(TagLibrary.SmsAccountIdTag, SmsAccountId.ToString());
                 xmlWriter.WriteElementString("SmsAccountFrom", SmsAccountFrom);
 
-                if (GisItem != null)
-                {
-                    GisItem.Serialize(ref xmlWriter);
-                }
-
                 foreach (MessageLanguageItem messageLanguageItem in LanguageItemList)
                 {
                     messageLanguageItem.Serialize(xmlWriter);
+                }
+
+                if (GisItem != null)
+                {
+                    GisItem.Serialize(ref xmlWriter);
                 }
 
                 xmlWriter.WriteEndElement();

@@ -6,8 +6,9 @@ using System.Runtime.InteropServices;
 using System.Xml;
 using Cylerio.ASE.DataModel.Alerts;
 using Cylerio.ASE.DataModel.Errors;
+using Cylerio.ASE.DataModel.Interfaces;
 
-namespace Cylerio.ASE.DataModel.Interfaces
+namespace Cylerio.ASE.DataModel.Alerts
 {
     [ComVisible(false)]
     public interface IAlert : INotifyPropertyChanged
@@ -16,7 +17,6 @@ namespace Cylerio.ASE.DataModel.Interfaces
         int DomainId { get; set; }
         string MessageId { get; set; }
         string Kind { get; set; }
-        string AdditionalInformation { get; set; }
         string XmlSource { get; }
         string OutputSms { get; set; }
         string OutputEmail { get; set; }
@@ -27,20 +27,17 @@ namespace Cylerio.ASE.DataModel.Interfaces
 
         bool AreEmailJobsFinished { get; }
 
-        void AddError(IError error);
+        void AddError(IError error, bool sendEvent = true);
         void AddEmailJob(IJob job);
-        void Update();
-        MailMessage GetEmailMessage(string emailTemplate, string subjectPrefix);
-        string GetSmsMessage();
+        MailMessage GetEmailMessage(string countryCode, string languageCode);
+        string GetSmsMessage(string countryCode, string languageCode);
         void GetAlertInfo(ref XmlWriter xmlWriter);
     }
 
     [ComVisible(false)]
     public interface IAlertExternal
     {
-        bool AddSite(int id, bool sendEmail, bool sendSms, bool sendSmartphone);
-        IAlertBody CreateAlertBody(string title, string link, string description, string eSource);
-        bool SetAlertBody(IAlertBody alertBody, string kind);
+        bool AddSite(int id, bool sendEmail, bool sendSms, bool sendSmartphone, bool sendSocialMedia);
         bool SetGisInformation(Alerts.Location.IGis gisInformation);
     }
 }

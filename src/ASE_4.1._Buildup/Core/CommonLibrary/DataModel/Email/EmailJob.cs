@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Mail;
 using System.Runtime.InteropServices;
 using Cylerio.ASE.DataModel.DataObject;
@@ -25,7 +26,7 @@ namespace Cylerio.ASE.DataModel.Emails
         public override void AddSuccessfulItems(IList<IEmail> items)
         {
             base.AddSuccessfulItems(items);
-            foreach (EmailError error in errorList)
+            foreach (EmailError error in errorList.OfType<EmailError>())
             {
                 
                 foreach (IEmail email in items)

@@ -77,7 +77,8 @@ namespace Cylerio.ASE.DataModel.Alerts.Content
                     _sms = alertBody as AlertBody;
                     break;
                 case "Smartphone":
-                    SmartphoneAlertBody = alertBody as SmartphoneAlertBody;
+                    var body = alertBody as AlertBody;
+                    SmartphoneAlertBody = alertBody as SmartphoneAlertBody ?? (body == null ? null : new SmartphoneAlertBody(body.ESource, body.IsISource, body.SourceMessageBodyItem));
                     break;
                 default:
                     return false;
