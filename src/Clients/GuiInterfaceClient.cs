@@ -21,9 +21,12 @@ using Cylerio.ASE.DataModel.Configuration;
 using Cylerio.ASE.DataModel.Smartphones;
 using Cylerio.ASE.CommunicationLibrary.Parsers;
 using Cylerio.ASE.DataModel.Communication;
+using Email = Cylerio.ASE.DataModel.Emails.Email;
 
 namespace Cylerio.ASE.CommunicationLibrary.Clients
 {
+    using Message = Cylerio.ASE.DataModel.Communication.Message;
+
     [ComVisible(false)]
     public class GuiInterfaceClient : BaseInterfaceClient, IFacade, IIncomingMethodsFacade
     {

@@ -71,7 +71,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients {
 						_tcpClient.Connect(ipEndPoint);
 						if (_tcpClient.Connected) {
 							Logger.LogInformation("Connection With ASE Server " + ipEndPoint);
-							NetworkStream = _tcpClient.GetStream();
+							NetworkStream = networkStream = _tcpClient.GetStream();
 							OnConnectedToClient(new ItemEventArgs<bool>(true));
 							return true;
 						}
@@ -89,7 +89,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients {
 					Logger.LogInformation("Connection With ASE Server " + _tcpClient.Client.RemoteEndPoint + " Closed");
 					OnConnectedToClient(new ItemEventArgs<bool>(false));
 					networkStream.Close();
-					NetworkStream = null;
+					NetworkStream = networkStream = null;
 				}
 				if (_tcpClient != null) {
 					_tcpClient.Close();

@@ -11,6 +11,7 @@ using Cylerio.ASE.DataModel.Communication;
 using Cylerio.ASE.DataModel.Configuration;
 using Cylerio.ASE.DataModel.DataObject;
 using Cylerio.ASE.DataModel.Emails;
+using Cylerio.ASE.DataModel.Interfaces;
 using Cylerio.ASE.DataModel.Sms;
 using Cylerio.ASE.DataModel.Smartphones;
 using Cylerio.ASE.DataModel.SocialMedia;
@@ -18,12 +19,13 @@ using Cylerio.CommonLibrary.Database;
 using Cylerio.CommonLibrary.Logging;
 using Cylerio.ASE.DataModel.Alerts.Location;
 using Alert = Cylerio.ASE.DataModel.Alerts.Alert;
+using Email = Cylerio.ASE.DataModel.Emails.Email;
 using Message = Cylerio.ASE.DataModel.Communication.Message;
 
 namespace Cylerio.ASE.CommunicationLibrary.Outgoing
 {
     [ComVisible(false)]
-    public class BaseOutgoingMessagesClient
+    public class BaseOutgoingMessagesClient : ISubscriptionFacade
     {
         readonly string _serverId;
         readonly MessageProcessor _messageProcessor;

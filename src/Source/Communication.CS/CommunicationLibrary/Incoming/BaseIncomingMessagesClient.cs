@@ -465,6 +465,23 @@ namespace Cylerio.ASE.CommunicationLibrary.Incoming
                     case "DeleteDomainEmailSettingsList":
                     case "GetDomainEmailSettingsList":
                     case "UpdateDomainEmailSettings":
+                    case "GetSitesByMsDomainIds":
+                    case "GetSitesByMsSiteIds":
+                    case "GetMsStructure":
+                    case "GetAvailableDomains":
+                    case "GetNumberOfDevicesByGisInformation":
+                    case "GetProxySettings":
+                    case "GetAuthenticationSettings":
+                    case "ProxySettingsChanged":
+                    case "AuthenticationSettingsChanged":
+                    case "GetEmailList":
+                    case "AddEmailToGroupTag":
+                    case "AddSocialMediaAccountToGroup":
+                    case "GetSmartphone":
+                    case "Message":
+                    case "GetMessage":
+                    case "AddSmsToGroup":
+                    case "GetSmsList":
                         break;
                     default:
                         Message unkown = Message.CreateUnknownMessageAnswer(_serverId, messageID);
