@@ -198,10 +198,10 @@ namespace Cylerio.ASE.Stubs
             }
         }
 
-        /// <summary>The ids a request names for its kind: in Id, UniqueIdentifier, {keyword}Id or the kind's own element</summary>
+        /// <summary>The ids a request names for its kind: in Id, UniqueIdentifier, {keyword}Id, the kind's own element or one named like the request</summary>
         private static HashSet<string> ReferencedIds(XmlElement body, string[] kind)
         {
-            var names = new[] { "Id", "UniqueIdentifier", kind[0] + "Id", kind[1] };
+            var names = new HashSet<string>(new[] { "Id", "UniqueIdentifier", kind[0] + "Id", kind[1], body.Name }, StringComparer.OrdinalIgnoreCase);
             var ids = new HashSet<string>();
             foreach (XmlElement e in body.GetElementsByTagName("*"))
             {
@@ -219,7 +219,7 @@ namespace Cylerio.ASE.Stubs
             XmlElement targetObject = targetId == null ? null : Stored(target[1]).FirstOrDefault(s => Key(s) == targetId.InnerText);
             XmlElement list = targetObject == null ? null : targetObject[itemKeyword + "List"];
             var changed = new List<XmlElement>();
-            if (list != null)
+            if (list != null && !list.ChildNodes.OfType<XmlText>().Any())
             {
                 foreach (XmlElement itemId in body.GetElementsByTagName(itemKeyword + "Id"))
                 {
