@@ -35,7 +35,7 @@ namespace Cylerio.ASE.Stubs
             new[] { "SocialMediaAccount", "SocialMediaAccount", null },
             new[] { "Template", "Template", "TemplateListChanged" },
             new[] { "GisInformation", "GisInformation", null },
-            new[] { "ConfigurationSettings", "ConfigurationSettings", null },
+            new[] { "ConfigurationSettings", "ConfigurationSettings", "ConfigurationSettingsChanged" },
             new[] { "DatabaseConnectionSettings", "DatabaseConnectionSettings", null },
             new[] { "GisSettings", "GisSettings", null },
             new[] { "Domain", "Domain", "DomainListChanged" },

@@ -115,7 +115,10 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Clients
         [Fact]
         public void SocialMediaAppsAndAccounts()
         {
+            var listsChanged = new List<Type>();
+            Client.ListChanged += (sender, e) => listsChanged.Add(e.Item);
             var app = Client.CreateSocialMediaApp(new SocialMediaApp(0, "tweets", "ck", "cs", "app.tweets"));
+            Assert.Equal(typeof(SocialMediaApp), listsChanged.Single());
             Assert.Equal(1, app.Id);
             Assert.Equal("tweets", Client.SocialMediaApps.Single().Name);
             app.Name = "alerts";

@@ -480,6 +480,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Incoming
                     case "GetSmartphone":
                     case "Message":
                     case "GetMessage":
+                    case "EmailMessage":
                     case "AddSmsToGroup":
                     case "GetSmsList":
                         break;
