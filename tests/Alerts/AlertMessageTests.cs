@@ -16,6 +16,7 @@ using Cylerio.ASE.DataModel.DataObject;
 using Cylerio.ASE.DataModel.Emails;
 using Cylerio.ASE.DataModel.Smartphones;
 using Xunit;
+using static Cylerio.ASE.CommunicationLibrary.Tests.Wire;
 using Message = Cylerio.ASE.DataModel.Communication.Message;
 using AlertMessage = Cylerio.ASE.DataModel.Alerts.Message;
 
@@ -24,11 +25,6 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Alerts
     /// <summary>J18: both halves of the alert messages. J19: composing an alert's outputs.</summary>
     public class AlertMessageTests
     {
-        private static XmlReader ReaderOf(Message message)
-        {
-            return new Message(message.XmlMessage).GetXmlReader();
-        }
-
         private static Gis NewGis()
         {
             var gis = new Gis(true);

@@ -22,22 +22,17 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Clients
             Assert.True(Client.Connect());
         }
 
+        protected static void WaitUntil(Func<bool> done)
+        {
+            Wire.WaitUntil(done);
+        }
+
         public virtual void Dispose()
         {
             Thread.Sleep(200);
             Client.Dispose();
             StandIn.Stop();
             Assert.Equal(0, StandIn.UnknownMessages);
-        }
-
-        protected static void WaitUntil(Func<bool> done, int seconds = 20)
-        {
-            var stopwatch = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(stopwatch.Elapsed.TotalSeconds < seconds, "timed out");
-                Thread.Sleep(20);
-            }
         }
     }
 }

@@ -9,6 +9,7 @@ using Cylerio.ASE.DataModel.Alerts;
 using Cylerio.ASE.DataModel.Configuration;
 using Cylerio.CommonLibrary.Database;
 using Xunit;
+using static Cylerio.ASE.CommunicationLibrary.Tests.Wire;
 using Message = Cylerio.ASE.DataModel.Communication.Message;
 
 namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
@@ -16,16 +17,6 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
     /// <summary>J15, J16, J17: both halves of the configuration, server, template and event messages.</summary>
     public class ConfigurationMessageTests
     {
-        private static XmlElement Received(Message message)
-        {
-            return StructureMessageTests.Received(message);
-        }
-
-        private static XmlReader ReaderOf(Message message)
-        {
-            return new Message(message.XmlMessage).GetXmlReader();
-        }
-
         [Fact]
         public void ConfigurationSettingsKeepGlobalSettingsAndResolveTheInstallationPath()
         {

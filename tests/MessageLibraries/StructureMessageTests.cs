@@ -6,6 +6,7 @@ using Cylerio.ASE.CommunicationLibrary.MessageLibraries;
 using Cylerio.ASE.DataModel.Alerts;
 using Cylerio.ASE.DataModel.DataObject;
 using Xunit;
+using static Cylerio.ASE.CommunicationLibrary.Tests.Wire;
 using Message = Cylerio.ASE.DataModel.Communication.Message;
 
 namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
@@ -13,12 +14,6 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
     /// <summary>J3, J4, J5: both halves of the domain, site and group messages.</summary>
     public class StructureMessageTests
     {
-        /// <summary>What the other side reads: the message element of the text that went over the wire.</summary>
-        internal static XmlElement Received(Message message)
-        {
-            return new Message(message.XmlMessage).GetMessageElement();
-        }
-
         [Fact]
         public void Domains()
         {

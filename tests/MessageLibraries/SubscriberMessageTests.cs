@@ -12,6 +12,7 @@ using Cylerio.ASE.DataModel.Emails;
 using Cylerio.ASE.DataModel.Smartphones;
 using Cylerio.ASE.DataModel.SocialMedia;
 using Xunit;
+using static Cylerio.ASE.CommunicationLibrary.Tests.Wire;
 using Message = Cylerio.ASE.DataModel.Communication.Message;
 
 namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
@@ -19,16 +20,6 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
     /// <summary>J6, J8–J12: both halves of the subscriber messages.</summary>
     public class SubscriberMessageTests
     {
-        private static XmlElement Received(Message message)
-        {
-            return StructureMessageTests.Received(message);
-        }
-
-        private static XmlReader ReaderOf(Message message)
-        {
-            return new Message(message.XmlMessage).GetXmlReader();
-        }
-
         private static Email NewEmail(int id, string address)
         {
             return new Email(id, 52.1, 4.3, null, "desk", "NL", "nl", 5, null, address, null);

@@ -17,6 +17,7 @@ using Cylerio.ASE.DataModel.Interfaces;
 using Cylerio.ASE.DataModel.Sms;
 using Cylerio.ASE.Stubs;
 using Xunit;
+using static Cylerio.ASE.CommunicationLibrary.Tests.Wire;
 using Message = Cylerio.ASE.DataModel.Communication.Message;
 
 namespace Cylerio.ASE.CommunicationLibrary.Tests.Outputs
@@ -52,11 +53,6 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Outputs
             lock (provider.Accepted) provider.Accepted.Clear();
         }
 
-        private static XmlElement Received(Message message)
-        {
-            return new Message(message.XmlMessage).GetMessageElement();
-        }
-
         internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Parse("127.0.0.1"), 0);
@@ -64,16 +60,6 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Outputs
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
-        }
-
-        private static void WaitUntil(Func<bool> done, int seconds = 30)
-        {
-            var stopwatch = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(stopwatch.Elapsed.TotalSeconds < seconds, "timed out");
-                Thread.Sleep(20);
-            }
         }
 
         [Fact]
