@@ -54,22 +54,17 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Communication
             clientSide.Dispose();
         }
 
-        private List<Message> Receive(bool internalUse, params byte[][] writes)
+        private List<Message> Receive(int expected, params byte[][] writes)
         {
             var received = new List<Message>();
-            var reader = new MessageProcessor(internalUse) { NetworkStream = server.GetStream() };
+            var reader = new MessageProcessor(false) { NetworkStream = server.GetStream() };
             reader.MessageReceived += (sender, e) => { lock (received) received.Add(e.Item); };
             foreach (var bytes in writes)
             {
                 client.GetStream().Write(bytes, 0, bytes.Length);
                 Thread.Sleep(100);
             }
-            for (int i = 0; i < 50; i++)
-            {
-                lock (received) if (received.Count >= 2) break;
-                Thread.Sleep(20);
-            }
-            Thread.Sleep(100);
+            Wire.WaitUntil(() => { lock (received) return received.Count >= expected; });
             reader.Dispose();
             return received;
         }
@@ -83,7 +78,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Communication
         public void ReaderSplitsTheStreamIntoMessages()
         {
             // a message split across reads, then two messages in one read
-            var received = Receive(false, Utf8("<XML MessageId=\"1\"><A>te"), Utf8("xt</A></XML>"),
+            var received = Receive(3, Utf8("<XML MessageId=\"1\"><A>te"), Utf8("xt</A></XML>"),
                                    Utf8("<XML MessageId=\"2\"><B/></XML><XML MessageId=\"3\"><C/></XML>"));
             Assert.Equal(new[] { "1", "2", "3" }, received.ConvertAll(m => m.MessageId));
             Assert.Equal("A", received[0].MessageType);
@@ -93,7 +88,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Communication
         [Fact]
         public void ReaderSkipsAnEndTagInsideCDataAndTakesAShortTag()
         {
-            var received = Receive(false, Utf8("<XML MessageId=\"1\"><A><![CDATA[x</XML>y]]></A></XML>"),
+            var received = Receive(2, Utf8("<XML MessageId=\"1\"><A><![CDATA[x</XML>y]]></A></XML>"),
                                    Utf8("<XML MessageId=\"2\" />"));
             Assert.Equal(2, received.Count);
             Assert.Equal("x</XML>y", received[0].GetMessageElement().InnerText);
@@ -110,11 +105,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Communication
 
             var xml = "<XML MessageId=\"7\"><Text>" + new string('x', 5000) + "</Text></XML>";
             Assert.True(writer.Send(new Message("-", "7", xml)));
-            for (int i = 0; i < 100; i++)
-            {
-                lock (received) if (received.Count > 0) break;
-                Thread.Sleep(20);
-            }
+            Wire.WaitUntil(() => { lock (received) return received.Count > 0; });
 
             Assert.Single(received);
             Assert.Equal(5000, received[0].GetMessageElement().InnerText.Length);
