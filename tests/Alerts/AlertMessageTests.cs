@@ -189,6 +189,24 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Alerts
             Assert.Equal("Gale Stay inside http://127.0.0.1/alert", copy.GetSmsMessage("GB", "en"));
             Assert.Equal(mail.Body, copy.GetEmailMessage("NL", "nl").Body);
             Assert.Equal(alert.GetSmartphoneMessage("NL", "nl", SmartphoneKind.Android), copy.GetSmartphoneMessage("NL", "nl", SmartphoneKind.Android));
+
+            // an e-mail message composes each language's e-mail with the mail settings' subject prefix
+            var emailMessage = new EmailMessage("EM-1", 3, ProgramType.AS);
+            emailMessage.AddLanguageItem("FR", "fr", "Tempête", "Restez chez vous");
+            emailMessage.AddLanguageItem("DE", "de", "Sturm", "Bleiben Sie zu Hause");
+            emailMessage.BuildEmailMessages(new List<DomainEmailSettings>
+            {
+                new DomainEmailSettings(2, "fr", "FR", "fr", null, null, new EmailSettings { SubjectPrefix = "[Alerte]" }),
+                new DomainEmailSettings(3, "de", "DE", "de", null, null, new EmailSettings { SubjectPrefix = "[Warnung]" })
+            }, null, configuration);
+            var french = emailMessage.GetEmailMessage("FR", "fr");
+            Assert.Equal(new[] { "[Alerte] Tempête", "Restez chez vous" }, new[] { french.Subject, french.Body });
+            EmailMessage emailCopy;
+            AlertMessageLibrary.GetCreateEmailMessageData(ReaderOf(AlertMessageLibrary.CreateEmailMessageMessage("gui", "2", emailMessage)), out emailCopy);
+            emailCopy.OutputEmail = emailMessage.OutputEmail;
+            emailCopy.ParseOutputs();
+            var german = emailCopy.GetEmailMessage("DE", "de");
+            Assert.Equal(new[] { "[Warnung] Sturm", "Bleiben Sie zu Hause" }, new[] { german.Subject, german.Body });
             Directory.Delete(folder, true);
         }
 

@@ -96,6 +96,15 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Communication
         }
 
         [Fact]
+        public void ReaderKeepsACharacterSplitAcrossTwoReads()
+        {
+            // the odd prefix puts a two-byte 'ä' across the 4,096-byte read
+            var text = "x" + new string('ä', 4500);
+            var received = Receive(1, Utf8("<XML MessageId=\"1\"><A>" + text + "</A></XML>"));
+            Assert.Equal(text, received[0].GetMessageElement().InnerText);
+        }
+
+        [Fact]
         public void InternalUseWritesAndReadsTheNpLengthHeader()
         {
             var writer = new MessageProcessor(true) { NetworkStream = client.GetStream() };

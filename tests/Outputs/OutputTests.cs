@@ -167,12 +167,19 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Outputs
                 var recipients = new[] { "a@example.org", "b@example.org", "c@example.org" };
                 var job = new EmailJob(new MailMessage { Subject = "Storm", Body = "Stay inside" }, 1,
                                        recipients.Select(address => (IEmail)new Email(0, null, null, null, "", "NL", "nl", 1, null, address, null)), 10);
-                new MassEmailManager().AddEmailJob(job, new List<SmtpServer> { dead, unnamed, live });
+                var manager = new MassEmailManager();
+                manager.AddEmailJob(job, new List<SmtpServer> { dead, unnamed, live });
                 WaitUntil(() => job.IsJobDone);
                 Assert.Equal(3, job.DoneListCount);
                 Func<string, int> timesReceived = address => { lock (printed) return printed.ToString().Split('\n').Count(line => line.Trim() == "To: " + address); };
                 WaitUntil(() => recipients.All(address => timesReceived(address) > 0));
                 Thread.Sleep(500);
+
+                // a second job through the same server, whose worker ended with the first
+                var second = new EmailJob(new MailMessage { Subject = "Storm", Body = "Again" }, 2,
+                                          new[] { (IEmail)new Email(0, null, null, null, "", "NL", "nl", 1, null, "d@example.org", null) }, 10);
+                manager.AddEmailJob(second, new List<SmtpServer> { live });
+                WaitUntil(() => second.IsJobDone && timesReceived("d@example.org") > 0, 10);
                 foreach (var server in new[] { live, dead, unnamed }) server.Dispose();
                 Assert.All(recipients, address => Assert.Equal(1, timesReceived(address)));
                 string output;

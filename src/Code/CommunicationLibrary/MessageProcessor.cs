@@ -242,6 +242,8 @@ namespace Cylerio.ASE.CommunicationLibrary
             string messageBuffer = null;
             var enc = new UTF8Encoding();
             var receiveBuffer = new byte[4096];
+            var decoder = enc.GetDecoder();
+            var receiveChars = new char[enc.GetMaxCharCount(4096)];
             bool nextXml = true;
             int beginTime = 0;
             while (!stopThread)
@@ -267,11 +269,11 @@ namespace Cylerio.ASE.CommunicationLibrary
 
                         // actually read
                         int readBytes = localNetworkStream.Read(receiveBuffer, 0, 4096);
-                        messageBuffer += enc.GetString(receiveBuffer, 0, readBytes);
+                        messageBuffer += new string(receiveChars, 0, decoder.GetChars(receiveBuffer, 0, readBytes, receiveChars, 0));
                         while (localNetworkStream.DataAvailable)
                         {
                             readBytes = localNetworkStream.Read(receiveBuffer, 0, 4096);
-                            if (readBytes > 0) messageBuffer += enc.GetString(receiveBuffer, 0, readBytes);
+                            if (readBytes > 0) messageBuffer += new string(receiveChars, 0, decoder.GetChars(receiveBuffer, 0, readBytes, receiveChars, 0));
                         }
 
                         #endregion

@@ -10,6 +10,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using Cylerio.ASE.DataModel.Alerts;
 using Cylerio.ASE.DataModel.Configuration;
+using Cylerio.ASE.DataModel.DataObject;
 using Cylerio.ASE.DataModel.Smartphones;
 using Cylerio.CommonLibrary.DataObjects;
 using Cylerio.CommonLibrary.Logging;
@@ -92,6 +93,23 @@ namespace Cylerio.ASE.DataModel.Alerts.Content
             return messageEmail;
         }
 
+
+        /// <summary>
+        /// Builds the e-mail with the template and subject prefix of the matching domain e-mail settings: the newsletter settings for a newsletter, otherwise the mail settings
+        /// </summary>
+        public MailMessage BuildEmailMessage(List<DomainEmailSettings> domainEmailSettings, int? defaultDomainEmailSettingsId, ConfigurationSettings configurationSettings, MessageType kind)
+        {
+            if (domainEmailSettings == null)
+                throw new ApplicationException("No DomainEmailSettings found.");
+
+            DomainEmailSettings settings = domainEmailSettings.Find(s => s.CountryCode == CountryCode && s.LanguageCode == LanguageCode) ??
+                                           domainEmailSettings.Find(s => defaultDomainEmailSettingsId.HasValue && s.Id == defaultDomainEmailSettingsId);
+            if (settings == null)
+                return null;
+
+            EmailSettings emailSettings = kind == MessageType.Newsletter ? settings.NewsletterEmailSettings : settings.MailEmailSettings;
+            return GetEmailMessage(configurationSettings.GetFullPath(emailSettings.Template), emailSettings.SubjectPrefix, kind);
+        }
 
         public static MailMessage CreateEmailMessage(string body, string subject)
         {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Net.Mail;
 using System.Runtime.InteropServices;
 using System.Xml;
 using Cylerio.ASE.DataModel.Configuration;
-using Cylerio.ASE.DataModel.DataObject;
 using Cylerio.ASE.DataModel.Smartphones;
 using Cylerio.CommonLibrary.Logging;
 
@@ -42,23 +40,6 @@ namespace Cylerio.ASE.DataModel.Alerts.Content
                 return null;
             MessageBodyItem item = _messageBodyItemList[0];
             return CreateSmartphoneMessage(item.Title + " " + item.Description, kind, smartphoneConfigSettings);
-        }
-
-        /// <summary>
-        /// Builds the e-mail with the template and subject prefix of the matching domain e-mail settings: the newsletter settings for a newsletter, otherwise the mail settings
-        /// </summary>
-        public MailMessage BuildEmailMessage(List<DomainEmailSettings> domainEmailSettings, int? defaultDomainEmailSettingsId, ConfigurationSettings configurationSettings, MessageType kind)
-        {
-            if (domainEmailSettings == null)
-                throw new ApplicationException("No DomainEmailSettings found.");
-
-            DomainEmailSettings settings = domainEmailSettings.Find(s => s.CountryCode == CountryCode && s.LanguageCode == LanguageCode) ??
-                                           domainEmailSettings.Find(s => defaultDomainEmailSettingsId.HasValue && s.Id == defaultDomainEmailSettingsId);
-            if (settings == null)
-                return null;
-
-            EmailSettings emailSettings = kind == MessageType.Newsletter ? settings.NewsletterEmailSettings : settings.MailEmailSettings;
-            return GetEmailMessage(configurationSettings.GetFullPath(emailSettings.Template), emailSettings.SubjectPrefix, kind);
         }
 
         protected override string GetBody(string template)

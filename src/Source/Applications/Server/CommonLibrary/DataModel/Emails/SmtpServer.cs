@@ -164,6 +164,7 @@ namespace Cylerio.ASE.DataModel.Emails
 		{
 			if (workerThread == null || !workerThread.IsAlive)
 			{
+				stopThread = false;
                 workerThread = new Thread(SendMails) { IsBackground = true, Name = "SmtpServerThread" };
 				workerThread.Start();
 			}
