@@ -4,7 +4,6 @@ namespace Cylerio.ASE.DataModel.Alerts
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.Runtime.InteropServices;
-	using System.Text;
 	using System.Xml;
 
 	using DataModel.Alerts.Content;
@@ -227,28 +226,7 @@ namespace Cylerio.ASE.DataModel.Alerts
         /// </summary>
         public override void BuildEmailMessages(List<DomainEmailSettings> domainEmailSettings, int? defaultDomainEmailSettingsId, ConfigurationSettings configurationSettings)
         {
-			if (!string.IsNullOrEmpty(OutputEmail))
-				return;
-			var sb = new StringBuilder();
-			using (var writer = XmlWriter.Create(sb, new XmlWriterSettings { Encoding = Encoding.UTF8, OmitXmlDeclaration = true }))
-			{
-				writer.WriteStartElement(TagLibrary.LanguageItemsTag);
-				foreach (EmailMessageLanguageItem languageItem in LanguageItemList)
-				{
-					writer.WriteStartElement(TagLibrary.LanguageItemTag);
-					writer.WriteElementString(TagLibrary.CountryCodeTag, languageItem.CountryCode);
-					writer.WriteElementString(TagLibrary.LanguageCodeTag, languageItem.LanguageCode);
-					var mailMessage = languageItem.BuildEmailMessage(domainEmailSettings, defaultDomainEmailSettingsId, configurationSettings, MessageType.Email);
-					if (mailMessage != null)
-					{
-						writer.WriteElementString(TagLibrary.OutputTag, Convert.ToBase64String(Encoding.UTF8.GetBytes(mailMessage.Body)));
-						writer.WriteElementString(TagLibrary.SubjectTag, mailMessage.Subject);
-					}
-					writer.WriteEndElement();
-				}
-				writer.WriteEndElement();
-			}
-			OutputEmail = sb.ToString();
+			BuildEmailMessages(domainEmailSettings, defaultDomainEmailSettingsId, configurationSettings, MessageType.Email);
         }
         #endregion
     }

@@ -691,6 +691,37 @@ namespace Cylerio.ASE.DataModel.Alerts
 			OutputSmartphone = sr.ToString();
 		}
 
+		/// <summary>
+		/// Builds the e-mail of each language item with the domain e-mail settings of the given kind of message
+		/// </summary>
+		protected void BuildEmailMessages(List<DomainEmailSettings> domainEmailSettings, int? defaultDomainEmailSettingsId, ConfigurationSettings configurationSettings, MessageType kind)
+		{
+			if (!string.IsNullOrEmpty(OutputEmail))
+				return;
+			var stringBuilder = new StringBuilder();
+			var writerSettings = new XmlWriterSettings { Encoding = Encoding.UTF8, OmitXmlDeclaration = true };
+			using (XmlWriter xmlWriter = XmlWriter.Create(stringBuilder, writerSettings))
+			{
+				xmlWriter.WriteStartElement(TagLibrary.LanguageItemsTag);
+				foreach (var languageItem in LanguageItemList)
+				{
+					xmlWriter.WriteStartElement(TagLibrary.LanguageItemTag);
+					xmlWriter.WriteElementString(TagLibrary.CountryCodeTag, languageItem.CountryCode);
+					xmlWriter.WriteElementString(TagLibrary.LanguageCodeTag, languageItem.LanguageCode);
+					MailMessage mailMessage = languageItem.BuildEmailMessage(domainEmailSettings, defaultDomainEmailSettingsId, configurationSettings, kind);
+					if (mailMessage != null)
+					{
+						byte[] array = Encoding.UTF8.GetBytes(mailMessage.Body);
+						xmlWriter.WriteElementString(TagLibrary.OutputTag, Convert.ToBase64String(array));
+						xmlWriter.WriteElementString(TagLibrary.SubjectTag, mailMessage.Subject);
+					}
+					xmlWriter.WriteEndElement();
+				}
+				xmlWriter.WriteEndElement();
+			}
+			OutputEmail = stringBuilder.ToString();
+		}
+
 		protected LanguageItemBase GetLanguageItem(string countryCode, string languageCode)
 		{
 			foreach (var languageItem in LanguageItemList)

@@ -170,41 +170,7 @@ namespace Cylerio.ASE.DataModel.Alerts
             {
                 return;
             }
-            if (!string.IsNullOrEmpty(OutputEmail))
-            {
-                return;
-            }
-            var stringBuilder = new StringBuilder();
-            var writerSettings = new XmlWriterSettings
-                                     {
-                                         Encoding = Encoding.UTF8,
-                                         OmitXmlDeclaration = true
-                                     };
-            using (XmlWriter xmlWriter = XmlWriter.Create(stringBuilder, writerSettings))
-            {
-                xmlWriter.WriteStartElement(TagLibrary.LanguageItemsTag);
-                foreach (MessageLanguageItem messageLanguageItem in LanguageItemList)
-                {
-                    xmlWriter.WriteStartElement(TagLibrary.LanguageItemTag);
-                    xmlWriter.WriteElementString(TagLibrary.CountryCodeTag, messageLanguageItem.CountryCode);
-                    xmlWriter.WriteElementString(TagLibrary.LanguageCodeTag, messageLanguageItem.LanguageCode);
-                    MailMessage mailMessage = messageLanguageItem.BuildEmailMessage(
-                        domainEmailSettings,
-                        defaultDomainEmailSettingsId,
-                        configurationSettings,
-                        Kind);
-
-                    if (mailMessage != null)
-                    {
-                        byte[] array = Encoding.UTF8.GetBytes(mailMessage.Body);
-                        xmlWriter.WriteElementString(TagLibrary.OutputTag, Convert.ToBase64String(array));
-                        xmlWriter.WriteElementString(TagLibrary.SubjectTag, mailMessage.Subject);
-                    }
-                    xmlWriter.WriteEndElement();
-                }
-                xmlWriter.WriteEndElement();
-            }
-            OutputEmail = stringBuilder.ToString();
+            BuildEmailMessages(domainEmailSettings, defaultDomainEmailSettingsId, configurationSettings, Kind);
         }
 
         public override void BuildSmartphoneMessages(SmartphoneConfigSettings smartphoneConfigSettings)
