@@ -25,7 +25,8 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Database
         [Fact]
         public void BuildsSqlThatRunsOnMariaDb()
         {
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE"); // a comma for the decimal point
             var settings = new DatabaseConnectionSettings
             {
                 DatabaseType = DatabaseType.MySQL,
@@ -45,11 +46,14 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Database
                     q.CreateColumn(DbType.String, "Name", true, 100),
                     q.CreateColumn(DbType.DateTime, "Created", true),
                     q.CreateColumn(DbType.Double, "Latitude", true),
-                    q.CreateColumn(DbType.Boolean, "Active", true)
-                }));
+                    q.CreateColumn(DbType.Boolean, "Active", true),
+                    q.CreateColumn(new DataColumn("Amount", typeof(decimal))),
+                    q.CreateColumn(DbType.String, "Note", true)
+                }, new[] { q.CreateNotNullConstraintQuery("NameSet", new[] { "Name" }) }));
 
                 var columns = new[] { "Name", "Created", "Latitude", "Active" };
-                Execute(connection, q.CreateInsertQuery("j23", columns, new object[] { "O'Brien \\ Co", new DateTime(2026, 1, 5, 3, 4, 5), 52.25, true }));
+                Execute(connection, q.CreateInsertQuery("j23", new[] { "Name", "Created", "Latitude", "Active", "Amount", "Note" },
+                                                        new object[] { "O'Brien \\ Co", new DateTime(2026, 1, 5, 3, 4, 5), 52.25, true, 12.5m, "a note" }));
                 long firstId = Convert.ToInt64(Scalar(connection, q.CreateSelectIdentityQuery()));
                 Execute(connection, q.CreateInsertQuery("j23", columns, new object[] { "second", new DateTime(2026, 2, 1), 4.5, false }));
                 long secondId = Convert.ToInt64(Scalar(connection, q.CreateSelectIdentityQuery()));
@@ -64,6 +68,8 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Database
                     Assert.Equal(new DateTime(2026, 1, 5, 3, 4, 5), reader.GetDateTime(2));
                     Assert.Equal(52.25, reader.GetDouble(3));
                     Assert.True(reader.GetBoolean(4));
+                    Assert.Equal(12.5m, reader.GetDecimal(5));
+                    Assert.Equal("a note", reader.GetString(6));
                 }
 
                 string combined = q.CombineConditions(new List<string>
@@ -81,6 +87,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Database
                 Assert.Equal(1L, Convert.ToInt64(Scalar(connection, q.CreateSelectQuery(new[] { "COUNT(*)" }, "j23"))));
                 Execute(connection, q.CreateDropTableQuery("j23"));
                 Assert.Null(Scalar(connection, "SHOW TABLES LIKE 'j23'"));
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 

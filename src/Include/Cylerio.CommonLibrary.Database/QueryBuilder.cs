@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 
@@ -822,7 +823,8 @@ namespace Cylerio.CommonLibrary.Database
                     break;
                 case DbType.String:   //make this be a really long string (memo)
                 case DbType.StringFixedLength:
-                    if (length < 0 || length > 255)
+                case DbType.Object:
+                    if (length <= 0 || length > 255)
                     {
                         switch (DatabaseType)
                         {
@@ -862,14 +864,14 @@ namespace Cylerio.CommonLibrary.Database
                     typeName = "DateTime";
                     break;
                 case DbType.Decimal:
+                    typeName = "decimal(28,10)";
                     break;
                 case DbType.Guid:
+                    typeName = DatabaseType == DatabaseType.MySQL ? "char(36)" : "uniqueidentifier";
                     break;
                 case DbType.Int16:
-                    break;
-                case DbType.Object:
-                    break;
                 case DbType.SByte:
+                    typeName = "smallint";
                     break;
             }
 
@@ -913,7 +915,7 @@ namespace Cylerio.CommonLibrary.Database
 
         public string CreateNotNullConstraintQuery(string constraintName, string[] columns)
         {
-            return CreateConstraintQuery(constraintName, "NOT NULL", columns);
+            return CreateConstraintQuery(constraintName, "CHECK", columns == null ? null : new[] { String.Join(" IS NOT NULL AND ", columns) + " IS NOT NULL" });
         }
 
         public string CreateConstraintQuery(string constraintName, string constraintType, string[] columns)
@@ -991,7 +993,7 @@ namespace Cylerio.CommonLibrary.Database
             }
             else
             {
-                ValueString = value == null ? "NULL" : value.ToString();
+                ValueString = value == null ? "NULL" : Convert.ToString(value, CultureInfo.InvariantCulture);
             }
 
             return ValueString;
