@@ -2,12 +2,17 @@
 // It listens on the address and port of its command line, accepts each gateway's request and answers in that
 // provider's format, computed from the request, and prints each SMS it accepted (provider, recipient, text).
 // A recipient is accepted when it is an optional '+' and 9 to 15 digits; otherwise the provider's refusal is sent.
+// A gateway's https request reached through it as a proxy (CONNECT) ends here in TLS, with a self-signed
+// certificate of its own (Certificate), which the caller must choose to trust.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -19,6 +24,10 @@ namespace Cylerio.ASE.Stubs
     {
         private static readonly Regex ValidNumber = new Regex(@"^\+?\d{9,15}$");
         private TcpListener _listener;
+
+        /// <summary>The certificate the stand-in answers a tunnelled https request with</summary>
+        public static readonly X509Certificate2 Certificate = new CertificateRequest("CN=SMS provider stand-in", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
 
         /// <summary>Each SMS accepted: provider, recipient and text</summary>
         public List<string[]> Accepted { get; } = new List<string[]>();
@@ -57,31 +66,43 @@ namespace Cylerio.ASE.Stubs
         {
             using (client)
             {
-                var stream = client.GetStream();
-                string requestLine = ReadLine(stream);
-                var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                for (string line = ReadLine(stream); !string.IsNullOrEmpty(line); line = ReadLine(stream))
-                {
-                    int colon = line.IndexOf(':');
-                    headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
-                }
-                if (headers.ContainsKey("Expect"))
-                {
-                    Write(stream, "HTTP/1.1 100 Continue\r\n\r\n");
-                }
-                string length;
-                var body = new byte[headers.TryGetValue("Content-Length", out length) ? int.Parse(length) : 0];
-                for (int read = 0; read < body.Length;)
-                {
-                    read += stream.Read(body, read, body.Length - read);
-                }
-
-                string target = requestLine.Split(' ')[1];
-                string answer = Answer(requestLine.StartsWith("GET") ? target.Substring(target.IndexOf('?') + 1) : Encoding.UTF8.GetString(body));
-                byte[] answerBytes = Encoding.UTF8.GetBytes(answer);
-                Write(stream, "HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + answerBytes.Length + "\r\nConnection: close\r\n\r\n");
-                stream.Write(answerBytes, 0, answerBytes.Length);
+                Serve(client.GetStream());
             }
+        }
+
+        private void Serve(Stream stream)
+        {
+            string requestLine = ReadLine(stream);
+            var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            for (string line = ReadLine(stream); !string.IsNullOrEmpty(line); line = ReadLine(stream))
+            {
+                int colon = line.IndexOf(':');
+                headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
+            }
+            if (requestLine.StartsWith("CONNECT"))
+            {
+                Write(stream, "HTTP/1.1 200 Connection established\r\n\r\n");
+                var tls = new SslStream(stream);
+                tls.AuthenticateAsServer(Certificate);
+                Serve(tls);
+                return;
+            }
+            if (headers.ContainsKey("Expect"))
+            {
+                Write(stream, "HTTP/1.1 100 Continue\r\n\r\n");
+            }
+            string length;
+            var body = new byte[headers.TryGetValue("Content-Length", out length) ? int.Parse(length) : 0];
+            for (int read = 0; read < body.Length;)
+            {
+                read += stream.Read(body, read, body.Length - read);
+            }
+
+            string target = requestLine.Split(' ')[1];
+            string answer = Answer(requestLine.StartsWith("GET") ? target.Substring(target.IndexOf('?') + 1) : Encoding.UTF8.GetString(body));
+            byte[] answerBytes = Encoding.UTF8.GetBytes(answer);
+            Write(stream, "HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + answerBytes.Length + "\r\nConnection: close\r\n\r\n");
+            stream.Write(answerBytes, 0, answerBytes.Length);
         }
 
         /// <summary>Recognizes the provider by its request and answers in its format</summary>

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Mail;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -22,7 +23,8 @@ using Message = Cylerio.ASE.DataModel.Communication.Message;
 
 namespace Cylerio.ASE.CommunicationLibrary.Tests.Outputs
 {
-    /// <summary>The SMS provider stand-in; CSoft reaches it through http_proxy, which is read before the first web request</summary>
+    /// <summary>The SMS provider stand-in; CSoft reaches it through https_proxy, which is read before the first web request.
+    /// The gateways' https requests end in TLS at the stand-in, whose own certificate the tests trust.</summary>
     public class SmsProviderFixture : IDisposable
     {
         public readonly SmsProviderStandIn Provider = new SmsProviderStandIn();
@@ -31,7 +33,9 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Outputs
         public SmsProviderFixture()
         {
             Port = Provider.Start(IPAddress.Parse("127.0.0.1"), 0);
-            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);
+            Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:" + Port);
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                errors == SslPolicyErrors.None || certificate.GetCertHashString() == SmsProviderStandIn.Certificate.GetCertHashString();
         }
 
         public void Dispose()
@@ -89,10 +93,11 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Outputs
             Assert.Equal(2, domainId);
         }
 
-        private SmsJob Send(ProviderType providerType, string parameters, NetworkSettings networkSettings, params string[] numbers)
+        private SmsJob Send(ProviderType providerType, string parameters, NetworkSettings networkSettings, SmsAccount syncWith, params string[] numbers)
         {
             var account = new SmsAccount(1, providerType.ToString(), providerType, parameters, "user", "secret", "ASE", 10);
             account.Set(10, 100, 160, networkSettings);
+            if (syncWith != null) account.Sync(syncWith);
             var job = new SmsJob("Storm warning: stay inside", 1, numbers.Select(number => (ISms)new Sms(0, null, null, null, "", "NL", "nl", 1, null, number, null)), 3);
             new SmsManager().AddSmsJob(job, account);
             WaitUntil(() => job.IsJobDone);
@@ -111,33 +116,40 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Outputs
         [Fact]
         public void MollieSendsThroughItsUrl()
         {
-            AssertBothSent(Send(ProviderType.Mollie, "<XML><url>http://127.0.0.1:" + providerPort + "/xml/sms/</url></XML>", new NetworkSettings(), "31612345678", "31687654321"), "Mollie");
+            AssertBothSent(Send(ProviderType.Mollie, "<XML><url>http://127.0.0.1:" + providerPort + "/xml/sms/</url></XML>", new NetworkSettings(), null, "31612345678", "31687654321"), "Mollie");
+        }
+
+        [Fact]
+        public void ASyncedAccountSendsThroughItsNewProvider()
+        {
+            var mollie = new SmsAccount(1, "Mollie", ProviderType.Mollie, "<XML><url>http://127.0.0.1:" + providerPort + "/xml/sms/</url></XML>", "user", "secret", "ASE", 10);
+            AssertBothSent(Send(ProviderType.CM, "<XML><customerid>12</customerid></XML>", new NetworkSettings(), mollie, "31612345678", "31687654321"), "Mollie");
         }
 
         [Fact]
         public void CmSendsThroughItsUrl()
         {
-            AssertBothSent(Send(ProviderType.CM, "<XML><customerid>12</customerid><url>http://127.0.0.1:" + providerPort + "/cm</url></XML>", new NetworkSettings(), "31612345678", "31687654321"), "CM");
+            AssertBothSent(Send(ProviderType.CM, "<XML><customerid>12</customerid><url>http://127.0.0.1:" + providerPort + "/cm</url></XML>", new NetworkSettings(), null, "31612345678", "31687654321"), "CM");
         }
 
         [Fact]
         public void MessageBirdSendsThroughTheProxy()
         {
             var networkSettings = new NetworkSettings(new AuthenticationSettings(), new ProxySettings(true, "127.0.0.1", providerPort));
-            AssertBothSent(Send(ProviderType.MessageBird, "<XML></XML>", networkSettings, "31612345678", "31687654321"), "MessageBird");
+            AssertBothSent(Send(ProviderType.MessageBird, "<XML></XML>", networkSettings, null, "31612345678", "31687654321"), "MessageBird");
         }
 
         [Fact]
         public void CSoftSendsThroughHttpProxy()
         {
-            AssertBothSent(Send(ProviderType.CSoft, "<XML><deliveryServiceOption>0</deliveryServiceOption></XML>", null, "31612345678", "31687654321"), "CSoft");
+            AssertBothSent(Send(ProviderType.CSoft, "<XML><deliveryServiceOption>0</deliveryServiceOption></XML>", null, null, "31612345678", "31687654321"), "CSoft");
         }
 
         [Fact]
         public void ARefusedRecipientEndsAsAFailedItemWithItsSmsError()
         {
             var networkSettings = new NetworkSettings(new AuthenticationSettings(), new ProxySettings(true, "127.0.0.1", providerPort));
-            var job = Send(ProviderType.MessageBird, "<XML></XML>", networkSettings, "31612345678", "316+12345678");
+            var job = Send(ProviderType.MessageBird, "<XML></XML>", networkSettings, null, "31612345678", "316+12345678");
             Assert.Equal(1, job.DoneListCount);
             Assert.Equal(1, job.DoneWithErrorListCount);
             var error = Assert.IsType<SmsError>(job.ErrorList.Single());
@@ -165,7 +177,9 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Outputs
                 foreach (var server in new[] { live, dead, unnamed }) server.Set(1, 1, 10, 100, 1);
 
                 var recipients = new[] { "a@example.org", "b@example.org", "c@example.org" };
-                var job = new EmailJob(new MailMessage { Subject = "Storm", Body = "Stay inside" }, 1,
+                var mail = new MailMessage { Subject = "Storm", Body = "Stay inside" };
+                mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString("<p>Stay inside</p>", null, "text/html"));
+                var job = new EmailJob(mail, 1,
                                        recipients.Select(address => (IEmail)new Email(0, null, null, null, "", "NL", "nl", 1, null, address, null)), 10);
                 var manager = new MassEmailManager();
                 manager.AddEmailJob(job, new List<SmtpServer> { dead, unnamed, live });
@@ -180,11 +194,24 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Outputs
                                           new[] { (IEmail)new Email(0, null, null, null, "", "NL", "nl", 1, null, "d@example.org", null) }, 10);
                 manager.AddEmailJob(second, new List<SmtpServer> { live });
                 WaitUntil(() => second.IsJobDone && timesReceived("d@example.org") > 0, 10);
-                foreach (var server in new[] { live, dead, unnamed }) server.Dispose();
+
+                // a server synced from the live one sends there; a job without a message ends with its errors
+                var moved = new SmtpServer("127.0.0.1", FreePort(), false, null, null, "ase@example.org", false, 4, null, "moved");
+                moved.Set(1, 1, 10, 100, 1);
+                moved.Sync(live);
+                var third = new EmailJob(new MailMessage { Subject = "Storm", Body = "Moved" }, 3,
+                                         new[] { (IEmail)new Email(0, null, null, null, "", "NL", "nl", 1, null, "e@example.org", null) }, 10);
+                var empty = new EmailJob(null, 4, new[] { (IEmail)new Email(0, null, null, null, "", "NL", "nl", 1, null, "f@example.org", null) }, 2);
+                manager.AddEmailJob(third, new List<SmtpServer> { moved });
+                manager.AddEmailJob(empty, new List<SmtpServer> { moved });
+                WaitUntil(() => third.IsJobDone && timesReceived("e@example.org") > 0 && empty.IsJobDone, 10);
+                Assert.Equal(1, empty.DoneWithErrorListCount);
+                foreach (var server in new[] { live, dead, unnamed, moved }) server.Dispose();
                 Assert.All(recipients, address => Assert.Equal(1, timesReceived(address)));
                 string output;
                 lock (printed) output = printed.ToString();
                 Assert.Contains("Subject: Storm", output);
+                Assert.Contains("<p>Stay inside</p>", output);
             }
             finally
             {

@@ -168,7 +168,10 @@ namespace Cylerio.ASE.DataModel.Sms
 
         public void Dispose()
         {
-            jobList.Clear();
+            lock (syncObject)
+            {
+                jobList.Clear();
+            }
             stopThread = true;
         }
 
@@ -409,6 +412,12 @@ namespace Cylerio.ASE.DataModel.Sms
             Alias = smsAccount.Alias;
             parameters = smsAccount.parameters;
             domainId = smsAccount.DomainId;
+            var networkSettings = gateway != null ? gateway.NetworkSettings : null;
+            SetGateway();
+            if (gateway != null)
+            {
+                gateway.NetworkSettings = networkSettings;
+            }
         }
 
         private void DoSmsJobs()
@@ -507,6 +516,7 @@ namespace Cylerio.ASE.DataModel.Sms
                 }
                 do
                 {
+                    error = false;
                     IList<ISms> itemListToSend;
                     if (sendOneByOne)
                     {
@@ -550,6 +560,12 @@ namespace Cylerio.ASE.DataModel.Sms
                                 somethingIsWrong = false;
                                 erroDescription = Error.FormatException(smsException);
                             }
+                        }
+                        else
+                        {
+                            error = true;
+                            somethingIsWrong = false;
+                            erroDescription = Error.FormatException(smsException);
                         }
                         Logger.LogException(smsException);
                     }

@@ -16,7 +16,7 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
     public class MessageBirdGateway : Gateway
     {
         private string _reference;
-        private readonly string _timestamp;
+        private string _timestamp;
         private string _responsetype;
         private string _replacechars;
         private string _inbox;
@@ -35,7 +35,7 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
 
         public MessageBirdGateway(int maxCharsOfSmsMessage) : base(maxCharsOfSmsMessage)
         {
-            gateway = "http://api.messagebird.com/api/sms";
+            gateway = "https://api.messagebird.com/api/sms";
         }
 
         protected override void ReadParameters()
@@ -54,6 +54,10 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
                             if (xel.Name == "reference")
                             {
                                 _reference = xel.InnerText;
+                            }
+                            if (xel.Name == "timestamp")
+                            {
+                                _timestamp = xel.InnerText;
                             }
                             if (xel.Name == "responsetype")
                             {
@@ -132,7 +136,9 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
                     using (var sr = new StreamReader(response.GetResponseStream()))
                     {
                         result = Convert.ToString(sr.ReadToEnd());
-                        SmsErrorCode resultCode = GetErrorCode(int.Parse(result));
+                        int code;
+                        int.TryParse(result, out code);
+                        SmsErrorCode resultCode = GetErrorCode(code);
                         result = resultCode == SmsErrorCode.Success ? null : TranslateErrorCode(resultCode);
                         if (resultCode == SmsErrorCode.Wrong_Recipients)
                         {

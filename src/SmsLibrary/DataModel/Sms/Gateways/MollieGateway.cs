@@ -24,7 +24,7 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
 
         public MollieGateway(int maxCharsOfSmsMessage) : base(maxCharsOfSmsMessage)
         {
-            gateway = "http://www.mollie.nl/xml/sms/";
+            gateway = "https://www.mollie.nl/xml/sms/";
         }
 
         public override string DoSmsJob(SmsJob job, IList<ISms> smsJobList, string userName, string password, string from)

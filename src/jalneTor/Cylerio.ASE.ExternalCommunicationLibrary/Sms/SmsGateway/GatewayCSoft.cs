@@ -61,20 +61,24 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
             var length = System.Text.Encoding.UTF8.GetByteCount(parameters);
 
             var gateway = gateways[0];
-            var request = (HttpWebRequest)WebRequest.Create("http://" + gateway);
+            var request = (HttpWebRequest)WebRequest.Create("https://" + gateway);
             request.KeepAlive = false;
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded; charset=\"utf-8\"";
             request.ContentLength = length;
             request.Timeout = 10000;
 
-            var myWriter = new StreamWriter(request.GetRequestStream());
-            myWriter.Write(parameters);
-            myWriter.Close();
+            using (var myWriter = new StreamWriter(request.GetRequestStream()))
+            {
+                myWriter.Write(parameters);
+            }
 
-            var response = request.GetResponse();
-            var streamReader = new StreamReader(response.GetResponseStream());
-            var result = Convert.ToString(streamReader.ReadToEnd());
+            string result;
+            using (var response = request.GetResponse())
+            using (var streamReader = new StreamReader(response.GetResponseStream()))
+            {
+                result = Convert.ToString(streamReader.ReadToEnd());
+            }
 
             var lines = result.Split(' ');
             int errorCode;
@@ -83,9 +87,6 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
             {
                 result = null;
             }
-
-            streamReader.Close();
-            response.Close();
 
             return result;
         }
@@ -123,8 +124,8 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
         {
             var decMsg = DecodeMessage(message);
 
-            var msisdnsStr = "Username=" + userName +
-                                "&PIN=" + password +
+            var msisdnsStr = "Username=" + WebUtility.UrlEncode(userName) +
+                                "&PIN=" + WebUtility.UrlEncode(password) +
                                 "&SendTo=";
             for (var n = 0; n < numbers.Count; n++)
             {
@@ -222,7 +223,7 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
         public CMGateway(int maxCharsOfSmsMessage)
             : base(maxCharsOfSmsMessage)
         {
-            this.gateway = "http://smssgateway.clubmessage.nl/CM/Gateway.ashx";
+            this.gateway = "https://smssgateway.clubmessage.nl/CM/Gateway.ashx";
         }
 
         protected override void ReadParameters()

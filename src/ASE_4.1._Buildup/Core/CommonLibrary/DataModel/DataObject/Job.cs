@@ -105,9 +105,12 @@ namespace Cylerio.ASE.DataModel.DataObject
 
         public void ForceJobDone()
         {
-            DoneWithErrorListCount = totalNumberOfItems - DoneListCount;
-            todoList.Clear();
-            retryList.Clear();
+            lock (syncObject)
+            {
+                _doneWithErrorListCount = totalNumberOfItems - _doneListCount;
+                todoList.Clear();
+                retryList.Clear();
+            }
         }
 
         public virtual void AddSuccessfulItems(IList<T> items)

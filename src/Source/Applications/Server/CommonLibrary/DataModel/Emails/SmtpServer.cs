@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Mail;
@@ -145,7 +146,10 @@ namespace Cylerio.ASE.DataModel.Emails
 
 		public void Dispose()
 		{
-			jobList.Clear();
+			lock (syncJobListObject)
+			{
+				jobList.Clear();
+			}
 			StopThread();
 		}
 
@@ -367,6 +371,22 @@ namespace Cylerio.ASE.DataModel.Emails
 				AuthenticationEnabled = smtpServer.AuthenticationEnabled;
 				Name = smtpServer.Name;
 				Alias = smtpServer.Alias;
+				lock (syncSmtpServerObject)
+				{
+					if (!string.IsNullOrEmpty(Host))
+					{
+						smtpClient.Host = Host;
+					}
+
+					if (Port > 0)
+					{
+						smtpClient.Port = Port;
+					}
+
+					smtpClient.Credentials = AuthenticationEnabled
+						                         ? new NetworkCredential(UserName, Password)
+						                         : null;
+				}
 			}
 		}
 
@@ -401,9 +421,9 @@ namespace Cylerio.ASE.DataModel.Emails
 
 							for (int id = 0; id < maxID; id++)
 							{
-								if (message.Bcc != null) message.Bcc.Clear();
-								if (message.To != null) message.To.Clear();
-								if (message.CC != null) message.CC.Clear();
+								if (message != null && message.Bcc != null) message.Bcc.Clear();
+								if (message != null && message.To != null) message.To.Clear();
+								if (message != null && message.CC != null) message.CC.Clear();
 
 								// <= _maxNumOfRecipients
 								var emailList = job.GetItemsToDo(_maxNumOfRecipients); //could be less
@@ -439,6 +459,7 @@ namespace Cylerio.ASE.DataModel.Emails
 						        smtpExceptionsCount = 0;
 							}
 
+							if (message != null) message.Dispose();
 							Thread.Sleep(1);
 						}
 					}
@@ -673,7 +694,11 @@ namespace Cylerio.ASE.DataModel.Emails
 
 			if (message.AlternateViews.Count > 0)
 			{
-				var altView = AlternateView.CreateAlternateViewFromString(message.AlternateViews[0].ToString(), message.AlternateViews[0].ContentType);
+				var content = new MemoryStream();
+				message.AlternateViews[0].ContentStream.Position = 0;
+				message.AlternateViews[0].ContentStream.CopyTo(content);
+				content.Position = 0;
+				var altView = new AlternateView(content, message.AlternateViews[0].ContentType) { TransferEncoding = message.AlternateViews[0].TransferEncoding };
 				mailMessage.AlternateViews.Add(altView);
 			}
 
