@@ -72,6 +72,10 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Alerts
             Assert.Equal(new[] { 1, 2 }, alert.AlertSiteList.Select(s => s.ID));
             Assert.True(alert.AlertSiteList[1].SendSmartphone);
             AssertGis(alert.GisItem);
+            // an element right after the Gis element is read too
+            var reordered = new Alert { XmlSource = "<Alert Id=\"A-2\">" + alert.GisItemXml + "<SmsAccountFrom>ASE</SmsAccountFrom></Alert>" };
+            AssertGis(reordered.GisItem);
+            Assert.Equal("ASE", reordered.SmsAccountFrom);
             alert.BuildSmsMessages();
             Assert.Equal("Storm Stay inside http://127.0.0.1/alert", alert.GetSmsMessage("NL", "nl"));
             Assert.Equal("Gale Stay inside http://127.0.0.1/alert", alert.GetSmsMessage("GB", "en"));
@@ -189,6 +193,14 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Alerts
             Assert.Equal("Gale Stay inside http://127.0.0.1/alert", copy.GetSmsMessage("GB", "en"));
             Assert.Equal(mail.Body, copy.GetEmailMessage("NL", "nl").Body);
             Assert.Equal(alert.GetSmartphoneMessage("NL", "nl", SmartphoneKind.Android), copy.GetSmartphoneMessage("NL", "nl", SmartphoneKind.Android));
+
+            // a later language item without an output takes none of the earlier item's
+            AlertMessageLibrary.GetCreateAlertData(ReaderOf(AlertMessageLibrary.CreateAlertMessage("gui", "2", NewAlert())), out copies);
+            copies[0].OutputSms = "<LanguageItems><LanguageItem><CountryCode>NL</CountryCode><LanguageCode>nl</LanguageCode><Output>" + Convert.ToBase64String(Encoding.UTF8.GetBytes("Storm")) +
+                                  "</Output></LanguageItem><LanguageItem><CountryCode>GB</CountryCode><LanguageCode>en</LanguageCode></LanguageItem></LanguageItems>";
+            copies[0].ParseOutputs();
+            Assert.Equal("Storm", copies[0].GetSmsMessage("NL", "nl"));
+            Assert.Null(copies[0].GetSmsMessage("GB", "en"));
 
             // an e-mail message composes each language's e-mail with the mail settings' subject prefix
             var emailMessage = new EmailMessage("EM-1", 3, ProgramType.AS);

@@ -36,6 +36,11 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
             ConfigurationSettings changed;
             ConfigurationMessageLibrary.GetConfigurationSettingsChangedData(ReaderOf(ConfigurationMessageLibrary.CreateConfigurationSettingsChangedMessage("ase", "2", settings)), out changed);
             Assert.Equal(14000, changed.GlobalSettings.Port);
+
+            // a clone of the SMS settings has a template list of its own
+            var smsSettings = new SmsConfigSettings();
+            smsSettings.Clone().SmsTemplateList.Add(new Template(1, "storm"));
+            Assert.Empty(smsSettings.SmsTemplateList);
         }
 
         [Fact]

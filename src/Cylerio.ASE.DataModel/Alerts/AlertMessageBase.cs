@@ -250,8 +250,10 @@ namespace Cylerio.ASE.DataModel.Alerts
                 var reader = XmlReader.Create(new StringReader(_xmlSource), settings);
 
                 string elName = null;
-                while (reader.Read())
+                bool nextNodeIsRead = false;
+                while (nextNodeIsRead || reader.Read())
                 {
+                    nextNodeIsRead = false;
                     try
                     {
                         if (reader.NodeType == XmlNodeType.Element)
@@ -276,6 +278,8 @@ namespace Cylerio.ASE.DataModel.Alerts
                                     var gisItemXml = reader.ReadOuterXml();
                                     // GisItemXml is set here, and GisItem value object (instance of Gis class) is set in override setter for GisItemXml
                                     GisItemXml = gisItemXml;
+                                    // ReadOuterXml has moved the reader on to the node after the Gis element
+                                    nextNodeIsRead = true;
                                     break;
                                 default:
                                     ReadXmlElement(reader);
@@ -462,8 +466,8 @@ namespace Cylerio.ASE.DataModel.Alerts
 			    xmlWriter.WriteElementString(TagLibrary.ErrorSocialMediaTag, _countOfSocialMedia.Failed.ToString());
 			    xmlWriter.WriteElementString(TagLibrary.TotalSocialMediaTag, _countOfSocialMedia.Total.ToString());
 			}
-			xmlWriter.WriteElementString(TagLibrary.DateTimeStartedTag, DateTimeStart.ToString("M/d/yyyy h:mm s tt", CultureInfo.InvariantCulture));
-			xmlWriter.WriteElementString(TagLibrary.DateTimeEndedTag, DateTimeStop.ToString("M/d/yyyy h:mm s tt", CultureInfo.InvariantCulture));
+			xmlWriter.WriteElementString(TagLibrary.DateTimeStartedTag, DateTimeStart.ToString("M/d/yyyy h:mm:ss tt", CultureInfo.InvariantCulture));
+			xmlWriter.WriteElementString(TagLibrary.DateTimeEndedTag, DateTimeStop.ToString("M/d/yyyy h:mm:ss tt", CultureInfo.InvariantCulture));
         }
 
 		/// <summary>
@@ -714,6 +718,7 @@ namespace Cylerio.ASE.DataModel.Alerts
 						byte[] array = Encoding.UTF8.GetBytes(mailMessage.Body);
 						xmlWriter.WriteElementString(TagLibrary.OutputTag, Convert.ToBase64String(array));
 						xmlWriter.WriteElementString(TagLibrary.SubjectTag, mailMessage.Subject);
+						mailMessage.Dispose();
 					}
 					xmlWriter.WriteEndElement();
 				}
@@ -876,6 +881,7 @@ namespace Cylerio.ASE.DataModel.Alerts
                                             }
                                         }
                                     }
+                                    output = subject = outputAndroid = outputIphone = outputWindowsApp = outputWindowsPhone = null;
                                 }
                                 break;
                         }

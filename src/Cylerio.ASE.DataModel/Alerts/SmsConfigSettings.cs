@@ -93,7 +93,7 @@ namespace Cylerio.ASE.DataModel.Configuration
                 MaxNumOfTries = MaxNumOfTries,
                 MaxCharsOfSmsMessage = MaxCharsOfSmsMessage,
                 SendConfirmationSms = SendConfirmationSms,
-                SmsTemplateList = SmsTemplateList
+                SmsTemplateList = new List<Template>(SmsTemplateList)
             };
         }
     }

@@ -148,7 +148,7 @@ namespace Cylerio.ASE.DataModel.Alerts.Content
                     int startBlock = template.IndexOf(BeginBlock);
                     int endBlock = template.IndexOf(EndBlock);
                     string block;
-                    if ((startBlock > 0) && (endBlock > 0))
+                    if ((startBlock >= 0) && (endBlock > 0))
                     {
                         emailContent += template.Substring(0, startBlock);
                         block = template.Substring(startBlock + BeginBlock.Length, endBlock - (startBlock + BeginBlock.Length));
@@ -370,6 +370,8 @@ namespace Cylerio.ASE.DataModel.Alerts.Content
                         if (streamString.Length > 3072)
                         {
                             smartphoneMessage = smartphoneMessage.Remove(smartphoneMessage.Length - (streamString.Length - 3072));
+                            if (smartphoneMessage.LastIndexOf('&') > smartphoneMessage.LastIndexOf(';'))
+                                smartphoneMessage = smartphoneMessage.Remove(smartphoneMessage.LastIndexOf('&')); // no entity cut in half
                             streamString = string.Format(CultureInfo.InvariantCulture, "<?xml version=\"1.0\" encoding=\"utf-8\"?><wp:Notification xmlns:wp=\"WPNotification\"><wp:Toast><wp:Text1>{0}</wp:Text1></wp:Toast></wp:Notification>", smartphoneMessage);
                         }
                         break;

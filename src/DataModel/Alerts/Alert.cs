@@ -259,6 +259,7 @@ namespace Cylerio.ASE.DataModel.Alerts
                         byte[] bytes = Encoding.UTF8.GetBytes(mailMessage.Body);
                         xmlWriter.WriteElementString("Output", Convert.ToBase64String(bytes));
 						xmlWriter.WriteElementString("Subject", mailMessage.Subject);
+                        mailMessage.Dispose();
                     }
                     xmlWriter.WriteEndElement();
 

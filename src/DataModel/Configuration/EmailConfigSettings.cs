@@ -112,7 +112,7 @@ namespace Cylerio.ASE.DataModel.Configuration
                     DefaultAlertTemplatePath = DefaultAlertTemplatePath,
                     DefaultEmailTemplatePath = DefaultEmailTemplatePath,
                     DefaultNewsletterTemplatePath = DefaultNewsletterTemplatePath,
-                    EmailTemplateList = EmailTemplateList
+                    EmailTemplateList = new List<Template>(EmailTemplateList)
                 };
         }
         #endregion

@@ -117,7 +117,7 @@ namespace Cylerio.ASE.DataModel.Sms
                         return null;
 
                     Sms sms = new Sms();
-                    foreach (XmlElement iteratableElement in element)
+                    foreach (XmlElement iteratableElement in element.SelectNodes("*"))
                     {
                         try
                         {

@@ -471,10 +471,10 @@ namespace Cylerio.ASE.DataModel.Alerts.Content
         {
             try
             {
-                XmlReader eSourceReader = XmlReader.Create(fileName);
-                AlertBody result = AlertBody.Deserialize(eSourceReader);
-                eSourceReader.Close();
-                return  result;
+                using (XmlReader eSourceReader = XmlReader.Create(fileName))
+                {
+                    return AlertBody.Deserialize(eSourceReader);
+                }
             }
             catch (Exception e)
             {

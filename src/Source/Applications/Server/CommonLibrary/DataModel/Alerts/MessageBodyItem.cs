@@ -79,6 +79,7 @@ namespace Cylerio.ASE.DataModel.Alerts
 
                         if (reader.Name == "Image")
                         {
+                            alertImage = null;
                             int imageID = 0;
                             string imageSource = null;
 
