@@ -64,6 +64,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
             SiteMessageLibrary.GetGetASSitesData(Received(SiteMessageLibrary.CreateGetASSitesAnswer("ase", "4", null, new List<Site> { site }, false)), out msSites);
             Assert.Equal(77, msSites.Single().MSSiteId);
             Assert.Equal("Harbour", msSites.Single().Name);
+            Assert.Single(new HashSet<MessageServerSite> { new MessageServerSite(77, "Harbour", 2), new MessageServerSite(77, "Harbour", 2) });
 
             List<Site> changed;
             ListChangedType type;

@@ -35,6 +35,9 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
             Assert.Equal(5, groupId);
             Assert.Equal(new[] { "a@example.org", "b@example.org" }, emails.Select(e => e.EmailAddress));
             Assert.Equal(52.1, emails[0].Latitude);
+            var emailList = new EmailList();
+            emailList.AddEmail("desk", "d@example.org", "1.234,5", "1,234.5", "NL", "nl");
+            Assert.Equal(new double?[] { 1234.5, 1234.5 }, new[] { emailList.EmailList1[0].Latitude, emailList.EmailList1[0].Longitude });
 
             List<int> groupIds;
             int? startIndex, count;
@@ -80,6 +83,8 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
             Assert.Equal("uid-1", phones.Single().UniqueIdentifier);
             Assert.Equal(SmartphoneKind.Android, phones[0].Kind);
             Assert.Equal(new[] { 3, 4 }, phones[0].GroupIdList);
+            Assert.Equal(new[] { 3, 4 }, phone.CloneAsSmartphone().GroupIdList);
+            Assert.Equal(new[] { 3, 4 }, ((Smartphone)phone.Clone()).GroupIdList);
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace Cylerio.ASE.DataModel.Smartphones
 
 		public static SmartphoneKind ToEnum(string kind)
 		{
-			switch (kind.ToLower())
+			switch (kind.ToLowerInvariant())
 			{
 				case "iphone":
 					return SmartphoneKind.Iphone;

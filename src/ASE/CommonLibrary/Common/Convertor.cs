@@ -53,9 +53,13 @@ namespace Cylerio.ASE.CommonLibrary
                     {
                         stringValue = stringValue.Replace(@",", String.Empty);
                     }
+                    else if (numberOfCommas == 1 && numberOfPoints == 1 && stringValue.IndexOf(',') < stringValue.IndexOf('.'))
+                    {
+                        stringValue = stringValue.Replace(@",", String.Empty); // "1,234.5": the comma groups thousands
+                    }
                     else if (numberOfCommas == 1)
                     {
-                        stringValue = stringValue.Replace(',', '.');
+                        stringValue = stringValue.Replace(@".", String.Empty).Replace(',', '.'); // "1.234,5" or "2,5"
                     }
 
                     value = Double.Parse(stringValue, NumberStyles.Any, CultureInfo.InvariantCulture);
@@ -90,7 +94,7 @@ namespace Cylerio.ASE.CommonLibrary
                         break;
                     }
                     bytesList.Add(currentByte);
-                    if (((i + 1) >= endIndex) || ((currentByte == 0x00) && (utf16BytesArray[i + 1] == 0x00)))
+                    if (((i + 1) >= endIndex) || ((currentByte == 0x00) && (utf16BytesArray[i + 1] == 0x00) && (i % 2 == 0)))
                     {
                         break;
                     }
@@ -116,8 +120,7 @@ namespace Cylerio.ASE.CommonLibrary
             var result = value.ToString(CultureInfo.InvariantCulture).ToUpper();
             if (result.Contains("E"))
             {
-                result = String.Format(CultureInfo.InvariantCulture, "{0:F20}", value);
-                return result.TrimEnd('0');
+                return value.ToString("0." + new string('#', 339), CultureInfo.InvariantCulture);
             }
 
             return result;

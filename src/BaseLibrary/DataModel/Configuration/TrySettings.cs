@@ -31,8 +31,8 @@ namespace Cylerio.ASE.DataModel.Configuration
                     if (_initialSleepTime < 100)
                     {
                         _initialSleepTime = 1000;
-                        _currentSleepTime = _initialSleepTime;
                     }
+                    _currentSleepTime = _initialSleepTime;
                 }
             }
         }

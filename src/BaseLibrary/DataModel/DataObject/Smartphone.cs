@@ -415,6 +415,7 @@ namespace Cylerio.ASE.DataModel.Smartphones
             Smartphone smartphone = new Smartphone(Id, Latitude, Longitude, Radius, Description, CountryCode, LanguageCode,
                                                    Kind, UniqueIdentifier, DeviceId, DeviceName, AppId, AppVersion, PushId,
                                                     CreationDateTime, LocationDateTime, LastTimeUpdated, NumberOfFails, SmartphoneAppName);
+            smartphone.GroupIdList = GroupIdList == null ? null : new List<int>(GroupIdList);
             return smartphone;
         }
         /// <summary>
@@ -426,6 +427,7 @@ namespace Cylerio.ASE.DataModel.Smartphones
             Smartphone smartphone = new Smartphone(Id, Latitude, Longitude, Radius, Description, CountryCode, LanguageCode,
                                                    Kind, UniqueIdentifier, DeviceId, DeviceName, AppId, AppVersion, PushId,
                                                     CreationDateTime, LocationDateTime, LastTimeUpdated, NumberOfFails, SmartphoneAppName);
+            smartphone.GroupIdList = GroupIdList == null ? null : new List<int>(GroupIdList);
             return smartphone;
         }
         /// <summary>
@@ -450,6 +452,8 @@ namespace Cylerio.ASE.DataModel.Smartphones
             LastTimeUpdated = phone.LastTimeUpdated;
             PushId = phone.PushId;
             SmartphoneAppName = phone.SmartphoneAppName;
+            Kind = phone.Kind;
+            GroupIdList = phone.GroupIdList == null ? null : new List<int>(phone.GroupIdList);
             
 
         }

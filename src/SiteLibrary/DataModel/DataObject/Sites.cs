@@ -137,7 +137,7 @@ namespace Cylerio.ASE.DataModel.DataObject
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return SiteId.GetHashCode();
         }
 
         #endregion

@@ -393,8 +393,8 @@ namespace Cylerio.ASE.DataModel.DataObject
             Name = group.Name;
             _description = group._description;
             _isDefaultGroup = group._isDefaultGroup;
-            _siteList = group._siteList;
-            _msSiteList = group._msSiteList;
+            _siteList = new List<int>(group._siteList);
+            _msSiteList = new List<int>(group._msSiteList);
             _emailCount = group._emailCount;
             _smsCount = group._smsCount;
             _smartphoneCount = group._smartphoneCount;

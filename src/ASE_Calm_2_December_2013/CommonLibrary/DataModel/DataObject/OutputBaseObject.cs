@@ -255,6 +255,8 @@ namespace Cylerio.ASE.DataModel.DataObject
             Longitude = outputBaseObject.Longitude;
             Radius = outputBaseObject.Radius;
             Description = outputBaseObject.Description;
+            CountryCode = outputBaseObject.CountryCode;
+            LanguageCode = outputBaseObject.LanguageCode;
             Sync(outputBaseObject);
         }
     }

@@ -198,6 +198,7 @@ namespace Cylerio.ASE.DataModel.SocialMedia
             AccessToken = socialMediaAccount.AccessToken;
             CreationDateTime = socialMediaAccount.CreationDateTime;
             SocialMediaAppName = socialMediaAccount.SocialMediaAppName;
+            Kind = socialMediaAccount.Kind;
         }
 
 

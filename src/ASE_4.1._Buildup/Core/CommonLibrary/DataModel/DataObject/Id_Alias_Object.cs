@@ -35,7 +35,7 @@ namespace Cylerio.ASE.DataModel.DataObject
             Id_Alias_Object idAliasObject = idObject as Id_Alias_Object;
             if (idAliasObject != null)
             {
-                _alias = idAliasObject.Alias;
+                Alias = idAliasObject.Alias;
             }
         }
     }

@@ -97,7 +97,7 @@ namespace Cylerio.ASE.DataModel.Errors
                     foreach (string s in AddressList)
                     {
                         XmlElement smsElement = doc.CreateElement("Address");
-                        smsElement.InnerXml = s;
+                        smsElement.InnerText = s;
                         addressListElement.AppendChild(smsElement);
                     }
                     root.AppendChild(addressListElement);
