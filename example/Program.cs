@@ -28,8 +28,8 @@ namespace Cylerio.ASE.Example
             client.CreateDomain(new Domain(0, "North", 1));
             client.CreateSite(new Site(0, 77, "Harbour", 0, 0, 0, 1, true, true, false, false));
             client.CreateGroup(new Group(0, "Staff", "all staff", 42, ProgramType.AS, 1));
-            Thread.Sleep(500);
-            var group = client.GetGroups().First();
+            Group group;
+            while ((group = (client.GetGroups() ?? new List<Group>()).FirstOrDefault(g => g.Name == "Staff")) == null) Thread.Sleep(100);
             client.AddEmailListToGroup(group.Id, new List<Email> { new Email(0, null, null, null, "desk", "NL", "nl", group.Id, null, "staff@example.org", null) });
             Thread.Sleep(500);
 

@@ -144,7 +144,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
         // Alerts
         public bool DeleteAllAlerts()
         {
-            _methodQueue.Enqueue(new MethodObject(null, MethodType.DeleteAllAlerts));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(null, MethodType.DeleteAllAlerts));
             return true;
         }
 
@@ -173,21 +173,21 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
         public bool CreateGroup(Group group)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(group, MethodType.CreateGroup));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(group, MethodType.CreateGroup));
             return true;
         }
 
         public bool UpdateGroup(Group group)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(group, MethodType.UpdateGroup));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(group, MethodType.UpdateGroup));
             return true;
         }
 
         public bool DeleteGroups(List<int> idList)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(idList, MethodType.DeleteGroups));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(idList, MethodType.DeleteGroups));
             return true;
         }
 
@@ -211,7 +211,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
         public bool RemoveGroupFromSite(int siteId, int groupId)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(new IntContainer(siteId, groupId), MethodType.RemoveGroupFromSite));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(new IntContainer(siteId, groupId), MethodType.RemoveGroupFromSite));
             return true;
         }
 
@@ -406,7 +406,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
                                       where recievedSms != null
                                       select recievedSms;
                         result.AddRange(smsList);
-                        return result[0];
+                        return result.FirstOrDefault();
                     }
                 }
             }
@@ -480,21 +480,21 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
         public bool CreateSmtpServer(SmtpServer smtpServer)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(smtpServer, MethodType.CreateSmtpServer));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(smtpServer, MethodType.CreateSmtpServer));
             return true;
         }
 
         public bool UpdateSmtpServer(SmtpServer smtpServer)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(smtpServer, MethodType.UpdateSmtpServer));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(smtpServer, MethodType.UpdateSmtpServer));
             return true;
         }
 
         public bool DeleteSmtpServer(List<int> idList)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(idList, MethodType.DeleteSmtpServer));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(idList, MethodType.DeleteSmtpServer));
             return true;
         }
 
@@ -518,7 +518,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
         public bool RemoveSmtpServerFromSite(int siteId, int smtpServerId)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(new IntContainer(siteId, smtpServerId), MethodType.RemoveSmtpServerFromSite));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(new IntContainer(siteId, smtpServerId), MethodType.RemoveSmtpServerFromSite));
             return true;
         }
 
@@ -574,21 +574,21 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
         public bool CreateSmsAccount(SmsAccount smsAccount)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(smsAccount, MethodType.CreateSmsAccount));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(smsAccount, MethodType.CreateSmsAccount));
             return true;
         }
 
         public bool UpdateSmsAccount(SmsAccount smsAccount)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(smsAccount, MethodType.UpdateSmsAccount));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(smsAccount, MethodType.UpdateSmsAccount));
             return true;
         }
 
         public bool DeleteSmsAccount(List<int> idList)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(idList, MethodType.DeleteSmsAccount));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(idList, MethodType.DeleteSmsAccount));
             return true;
         }
 
@@ -596,21 +596,21 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
         public bool CreateSite(Site site)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(site, MethodType.CreateSite));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(site, MethodType.CreateSite));
             return true;
         }
 
         public bool UpdateSite(Site site)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(site, MethodType.UpdateSite));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(site, MethodType.UpdateSite));
             return true;
         }
 
         public bool DeleteSites(List<int> idList)
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(idList, MethodType.DeleteSites));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(idList, MethodType.DeleteSites));
             return true;
         }
 
@@ -686,7 +686,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
 
         public bool DeleteAllEvents()
         {
-            _methodQueue.Enqueue(new MethodObject(null, MethodType.DeleteAllEvents));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(null, MethodType.DeleteAllEvents));
             return true;
         }
 
@@ -713,14 +713,14 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
         public bool CreateDatabase()
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(null, MethodType.CreateDb));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(null, MethodType.CreateDb));
             return true;
         }
 
         public bool SynchronizeWithMs()
         {
             // Do async to save waiting time
-            _methodQueue.Enqueue(new MethodObject(null, MethodType.SynchronizeWithMS));
+            lock (_syncObject) _methodQueue.Enqueue(new MethodObject(null, MethodType.SynchronizeWithMS));
             return true;
         }
 
@@ -1672,7 +1672,8 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
                     socialMediaApps.Add(new SocialMediaApp(id, null, null, null, null));
                 }
 
-                SyncList(ListChangedType.ItemDeleted, socialMediaApps, ref _socialMediaApps);
+                if (ret)
+                    SyncList(ListChangedType.ItemDeleted, socialMediaApps, ref _socialMediaApps);
 
                 if (ret)
                     break;
@@ -1851,7 +1852,8 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
                     domainEmailSettings.Add(new DomainEmailSettings(id, null, null, null, null, null, null));
                 }
 
-                SyncList(ListChangedType.ItemDeleted, domainEmailSettings, ref _domainEmailSettingsList);
+                if (ret)
+                    SyncList(ListChangedType.ItemDeleted, domainEmailSettings, ref _domainEmailSettingsList);
 
                 if (ret)
                 {

@@ -56,6 +56,7 @@ namespace Cylerio.ASE.CommunicationLibrary
                         }
                     }
                 }
+                tempClient.Close();
             }
             catch (Exception ex)
             {

@@ -78,9 +78,10 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Communication
         public void ReaderSplitsTheStreamIntoMessages()
         {
             // a message split across reads, then two messages in one read
-            var received = Receive(3, Utf8("<XML MessageId=\"1\"><A>te"), Utf8("xt</A></XML>"),
-                                   Utf8("<XML MessageId=\"2\"><B/></XML><XML MessageId=\"3\"><C/></XML>"));
-            Assert.Equal(new[] { "1", "2", "3" }, received.ConvertAll(m => m.MessageId));
+            // and a read that ends in the first characters of the next opening tag
+            var received = Receive(4, Utf8("<XML MessageId=\"1\"><A>te"), Utf8("xt</A></XML>"),
+                                   Utf8("<XML MessageId=\"2\"><B/></XML><XML MessageId=\"3\"><C/></XML><XM"), Utf8("L MessageId=\"4\"><D/></XML>"));
+            Assert.Equal(new[] { "1", "2", "3", "4" }, received.ConvertAll(m => m.MessageId));
             Assert.Equal("A", received[0].MessageType);
             Assert.Equal("C", received[2].MessageType);
         }
@@ -88,10 +89,10 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.Communication
         [Fact]
         public void ReaderSkipsAnEndTagInsideCDataAndTakesAShortTag()
         {
-            var received = Receive(2, Utf8("<XML MessageId=\"1\"><A><![CDATA[x</XML>y]]></A></XML>"),
+            var received = Receive(2, Utf8("<XML MessageId=\"1\"><A><![CDATA[x</XML>y?>]]></A></XML>"),
                                    Utf8("<XML MessageId=\"2\" />"));
             Assert.Equal(2, received.Count);
-            Assert.Equal("x</XML>y", received[0].GetMessageElement().InnerText);
+            Assert.Equal("x</XML>y?>", received[0].GetMessageElement().InnerText);
             Assert.Equal("2", received[1].MessageId);
         }
 

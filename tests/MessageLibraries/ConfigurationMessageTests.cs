@@ -109,6 +109,11 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
             Assert.Equal(0, read.BackupAseServers[2]);
             Assert.Equal("MS", read.MsServers.Single().Key.Name);
             Assert.Equal(1, read.MsServers.Single().Value);
+            // an order entry without its server is left out, and the rest is still read
+            var document = new XmlDocument();
+            var element = aseServer.SerializeObject(document);
+            element["MSServers"].AppendChild(document.CreateElement("MsServerOrder")).AppendChild(document.CreateElement("Index")).InnerText = "2";
+            Assert.Equal("MS", AseServer.DeSerializeObject(element).MsServers.Single().Key.Name);
 
             var answer = Received(AseServerMessageLibrary.CreateGetAseServersAnswer("ase", "2", new List<AseServer> { aseServer }));
             Assert.Equal("ase-1", answer.Cast<XmlElement>().Select(AseServer.DeSerializeObject).Single(a => a != null).ServerName);

@@ -157,9 +157,11 @@ namespace Cylerio.ASE.CommunicationLibrary.Tests.MessageLibraries
                 new EmailSettings { Template = "alert.html", SubjectPrefix = "[ALERT]" },
                 new EmailSettings { Template = "news.html" },
                 new EmailSettings { SubjectPrefix = "[MAIL]" });
-            DomainEmailSettings created;
-            DomainEmailSettingsMessageLibrary.GetCreateDomainEmailSettingsData(ReaderOf(DomainEmailSettingsMessageLibrary.CreateCreateDomainEmailSettingsMessage("gui", "1", new List<DomainEmailSettings> { settings })), out created);
-            Assert.Equal("north", created.Name);
+            List<DomainEmailSettings> createdList;
+            DomainEmailSettingsMessageLibrary.GetCreateDomainEmailSettingsData(ReaderOf(DomainEmailSettingsMessageLibrary.CreateCreateDomainEmailSettingsMessage("gui", "1",
+                new List<DomainEmailSettings> { settings, new DomainEmailSettings(0, "south", "NL", "nl", null, null, null) })), out createdList);
+            Assert.Equal(new[] { "north", "south" }, createdList.Select(s => s.Name));
+            var created = createdList[0];
             Assert.Equal("alert.html", created.AlertEmailSettings.Template);
             Assert.Equal("[ALERT]", created.AlertEmailSettings.SubjectPrefix);
             Assert.Equal("news.html", created.NewsletterEmailSettings.Template);

@@ -301,8 +301,9 @@ namespace Cylerio.ASE.CommunicationLibrary
                                     xmlStart = messageBuffer.IndexOf("<XML", offset);
                                     if (xmlStart < 0)
                                     {
-                                        //No XML Tag
-                                        messageBuffer = "";
+                                        //No XML Tag: keep only the start of one that may still be arriving
+                                        int lastTag = messageBuffer.LastIndexOf('<');
+                                        messageBuffer = lastTag >= 0 && "<XML".StartsWith(messageBuffer.Substring(lastTag)) ? messageBuffer.Substring(lastTag) : "";
                                     } else
                                     {	//catch shall not search in the buffer from the beginning
                                         xmlTagEnd = messageBuffer.IndexOf(">",  xmlStart);
@@ -436,7 +437,7 @@ namespace Cylerio.ASE.CommunicationLibrary
 
             if (endIndex >= 0)
                 endIndex = endIndex + 2;
-            if (index < xmlBegin && endIndex < xmlEnd && index < endIndex)
+            if (index >= 0 && index < xmlBegin && endIndex < xmlEnd && index < endIndex)
             {
                 //found directive
                 xmlDirective = strBuffer.Substring(index, endIndex - index);

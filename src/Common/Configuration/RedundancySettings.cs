@@ -35,7 +35,7 @@ namespace Cylerio.ASE.DataModel.Configuration
     	private int _answerTimeOut = 60000;
 
     	private Dictionary<AseServer, int> _aseBackupServers;
-		private static int _currentBackupServer;
+		private int _currentBackupServer;
 
 		#endregion
 
@@ -308,14 +308,17 @@ namespace Cylerio.ASE.DataModel.Configuration
 
 		public AseServer GetCurrentActiveBackupServer()
 		{
-			if(_currentBackupServer < _aseBackupServers.Count)
+			lock(_aseBackupServers)
 			{
-				var server = _aseBackupServers.ElementAt(_currentBackupServer);
-				return server.Key;   
-			}
+				if(_currentBackupServer < _aseBackupServers.Count)
+				{
+					var server = _aseBackupServers.ElementAt(_currentBackupServer);
+					return server.Key;   
+				}
 
-			_currentBackupServer = 0;
-			return _aseBackupServers.ElementAt(_currentBackupServer).Key;   
+				_currentBackupServer = 0;
+				return _aseBackupServers.ElementAt(_currentBackupServer).Key;   
+			}
 		}
 
 		public void SetInactiveBackupServer()

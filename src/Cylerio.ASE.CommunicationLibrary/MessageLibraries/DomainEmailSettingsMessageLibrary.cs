@@ -56,10 +56,10 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
         /// Gets the create domain email settings data.
         /// </summary>
         /// <param name="xmlReader">The XML reader.</param>
-        /// <param name="domainEmailSettings">The domain email settings list.</param>
-        public static void GetCreateDomainEmailSettingsData(XmlReader xmlReader, out DomainEmailSettings domainEmailSettings)
+        /// <param name="domainEmailSettingsList">The domain email settings list.</param>
+        public static void GetCreateDomainEmailSettingsData(XmlReader xmlReader, out List<DomainEmailSettings> domainEmailSettingsList)
         {
-            domainEmailSettings = null;
+            domainEmailSettingsList = new List<DomainEmailSettings>();
             try
             {
                 while (xmlReader.Read())
@@ -70,8 +70,9 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                         // Is this an element object?
                         if (nodeType == XmlNodeType.Element & xmlReader.Name == "DomainEmailSettings")
                         {
-                            domainEmailSettings = new DomainEmailSettings();
+                            var domainEmailSettings = new DomainEmailSettings();
                             domainEmailSettings.DeSerializeObject(xmlReader.ReadSubtree());
+                            domainEmailSettingsList.Add(domainEmailSettings);
                         }
                     }
                     catch (Exception ex)

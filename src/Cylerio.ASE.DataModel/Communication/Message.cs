@@ -104,7 +104,7 @@ namespace Cylerio.ASE.DataModel.Communication
                 XmlElement rootElement = GetRootElement();
                 if (rootElement != null)
             {
-                foreach (XmlElement node in rootElement.ChildNodes)
+                foreach (XmlElement node in rootElement.SelectNodes("*"))
                 {
                     if ((node.Name != ResultElementName) && (node.Name != ErrorListElementName))
                     {

@@ -67,7 +67,7 @@ namespace Cylerio.ASE.DataModel.Communication
             if (errorList != null)
             {
                 resultElement = doc.CreateElement(ErrorListElementName);
-                messageElement.AppendChild(resultElement);
+                messageElement.ParentNode.AppendChild(resultElement);
                 foreach (var error in errorList)
                 {
                     var errorElement = doc.CreateElement(ErrorElementName);

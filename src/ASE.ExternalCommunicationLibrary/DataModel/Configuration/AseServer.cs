@@ -177,9 +177,7 @@ namespace Cylerio.ASE.DataModel.Configuration
             {
                 IPAddress ipAddress;
 
-                IPAddress.TryParse(_ipString ?? "", out ipAddress);
-
-                return new IPEndPoint(ipAddress, ServerPort);
+                return IPAddress.TryParse(_ipString ?? "", out ipAddress) ? new IPEndPoint(ipAddress, ServerPort) : null;
             }
         }
         
@@ -486,7 +484,10 @@ namespace Cylerio.ASE.DataModel.Configuration
                             foreach (XmlElement msServerOrderElement in child)
                             {
                                 var kvp = DeSerializeMsServerOrder(msServerOrderElement);
-                                msServers.Add(kvp.Key, kvp.Value);
+                                if (kvp.Key != null)
+                                {
+                                    msServers.Add(kvp.Key, kvp.Value);
+                                }
                             }
                         }
                         break;

@@ -110,7 +110,7 @@ namespace Cylerio.ASE.CommunicationLibrary
                 XmlElement xmlRootElement = GetRootElement();
                 if (xmlRootElement != null)
                 {
-                    foreach (XmlElement childElement in xmlRootElement.ChildNodes)
+                    foreach (XmlElement childElement in xmlRootElement.SelectNodes("*"))
                     {
                         if (childElement.Name != ResultElementName && childElement.Name != ErrorListElementName)
                         {

@@ -613,7 +613,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Outgoing
             try
             {
                 string messageId = Message.GenerateMessageId();
-                Message newMessage = GroupMessageLibrary.CreateAddGroupsToSiteByMsSiteIdsMessage(_serverId, messageId, msSiteId, (List<int>) groupIdList);
+                Message newMessage = GroupMessageLibrary.CreateAddGroupsToSiteByMsSiteIdsMessage(_serverId, messageId, msSiteId, groupIdList.ToList());
                 Message totalAnswer = _messageProcessor.SendAndWaitForAnswer(newMessage);
                 if (totalAnswer != null)
                 {
@@ -633,7 +633,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Outgoing
             try
             {
                 string messageId = Message.GenerateMessageId();
-                Message newMessage = GroupMessageLibrary.CreateRemoveGroupsFromSiteByMsSiteIdsMessage(_serverId, messageId, msSiteId, (List<int>) groupIdList);
+                Message newMessage = GroupMessageLibrary.CreateRemoveGroupsFromSiteByMsSiteIdsMessage(_serverId, messageId, msSiteId, groupIdList.ToList());
                 Message totalAnswer = _messageProcessor.SendAndWaitForAnswer(newMessage);
                 if (totalAnswer != null)
                 {
