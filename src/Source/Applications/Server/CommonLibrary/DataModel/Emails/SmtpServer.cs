@@ -113,19 +113,7 @@ namespace Cylerio.ASE.DataModel.Emails
 				MailFrom = mailFrom;
 				IsDefault = isDefault;
 
-				if (!string.IsNullOrEmpty(host))
-				{
-					smtpClient.Host = host;
-				}
-
-				if (port > 0)
-				{
-					smtpClient.Port = port;
-				}
-
-				smtpClient.Credentials = authenticationEnabled
-					                         ? new NetworkCredential(userName, password)
-					                         : null;
+				SetSmtpClient();
 			}
 			catch (System.Exception e)
 			{
@@ -373,21 +361,29 @@ namespace Cylerio.ASE.DataModel.Emails
 				Alias = smtpServer.Alias;
 				lock (syncSmtpServerObject)
 				{
-					if (!string.IsNullOrEmpty(Host))
-					{
-						smtpClient.Host = Host;
-					}
-
-					if (Port > 0)
-					{
-						smtpClient.Port = Port;
-					}
-
-					smtpClient.Credentials = AuthenticationEnabled
-						                         ? new NetworkCredential(UserName, Password)
-						                         : null;
+					SetSmtpClient();
 				}
 			}
+		}
+
+		/// <summary>
+		/// Gives the mail client this server's host, port and credentials
+		/// </summary>
+		private void SetSmtpClient()
+		{
+			if (!string.IsNullOrEmpty(Host))
+			{
+				smtpClient.Host = Host;
+			}
+
+			if (Port > 0)
+			{
+				smtpClient.Port = Port;
+			}
+
+			smtpClient.Credentials = AuthenticationEnabled
+				                         ? new NetworkCredential(UserName, Password)
+				                         : null;
 		}
 
 
@@ -694,11 +690,12 @@ namespace Cylerio.ASE.DataModel.Emails
 
 			if (message.AlternateViews.Count > 0)
 			{
+				var view = message.AlternateViews[0];
 				var content = new MemoryStream();
-				message.AlternateViews[0].ContentStream.Position = 0;
-				message.AlternateViews[0].ContentStream.CopyTo(content);
+				view.ContentStream.Position = 0;
+				view.ContentStream.CopyTo(content);
 				content.Position = 0;
-				var altView = new AlternateView(content, message.AlternateViews[0].ContentType) { TransferEncoding = message.AlternateViews[0].TransferEncoding };
+				var altView = new AlternateView(content, view.ContentType) { TransferEncoding = view.TransferEncoding };
 				mailMessage.AlternateViews.Add(altView);
 			}
 
