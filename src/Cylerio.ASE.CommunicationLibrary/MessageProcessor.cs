@@ -170,7 +170,7 @@ namespace Cylerio.ASE.CommunicationLibrary
                     {
                         if (timedOut)
                         {
-                            Logger.LogInformation("Answer Timed Out " + message.MessageId + message.XmlMessage);;
+                            Logger.LogInformation("Answer Timed Out " + message.MessageId + message.XmlMessage);
                         }
                         break;
                     }

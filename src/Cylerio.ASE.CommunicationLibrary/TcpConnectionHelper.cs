@@ -11,21 +11,21 @@ namespace Cylerio.ASE.CommunicationLibrary
     {
         public static String TestConnection(IPEndPoint ipEndPoint)
         {
-            string tmp;
+            string status;
 
-            TestConnection(ipEndPoint, out tmp);
+            TestConnection(ipEndPoint, out status);
 
-            return "<status>" + tmp + "</status>";
+            return "<status>" + status + "</status>";
         }
 
         public static bool TestConnection(IPEndPoint ipEndPoint, out string result)
         {
-            bool tmpBool = false;
+            bool connected = false;
             result = null;
             try
             {
                 TcpClient tempClient = new TcpClient();
-                if ((ipEndPoint != null))
+                if (ipEndPoint != null)
                 {
                     string message = null;
                     try
@@ -40,7 +40,7 @@ namespace Cylerio.ASE.CommunicationLibrary
                     {
                         Logger.LogInformation("Connection With ASE Server " + tempClient.Client.RemoteEndPoint);
                         result = "Connected to the service";
-                        tmpBool = true;
+                        connected = true;
                         Logger.LogInformation("Connection With ASE Server " + tempClient.Client.RemoteEndPoint + " Closed");
                         tempClient.Close();
                     }
@@ -63,7 +63,7 @@ namespace Cylerio.ASE.CommunicationLibrary
                 Logger.LogException(ex);
             }
 
-            return tmpBool;
+            return connected;
         }
     }
 }

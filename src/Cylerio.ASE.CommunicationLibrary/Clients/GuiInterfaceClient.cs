@@ -274,8 +274,8 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
                         var result = new List<Email>();
                         var emails = from System.Xml.XmlElement item in answerElement
                                      select Email.DeSerializeObject(item) into email
-                                     where @email != null
-                                     select @email;
+                                     where email != null
+                                     select email;
                         result.AddRange(emails);
                         return result;
                     }
@@ -361,8 +361,8 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
                         var result = new List<Sms>();
                         var smsses = from System.Xml.XmlElement item in answerElement
                                      select Sms.DeSerializeObject(item) into sms
-                                     where @sms != null
-                                     select @sms;
+                                     where sms != null
+                                     select sms;
                         result.AddRange(smsses);
                         return result;
                     }

@@ -104,12 +104,12 @@ namespace Cylerio.ASE.CommunicationLibrary.Incoming
         {
             _messageProcessor = messageProcessor;
             _serverId = serverId;
-            _messageProcessor.MessageReceived += TcpClient_MessageReceived;
+            _messageProcessor.MessageReceived += MessageProcessor_MessageReceived;
         }
 
         public void Dispose()
         {
-            _messageProcessor.MessageReceived -= TcpClient_MessageReceived;
+            _messageProcessor.MessageReceived -= MessageProcessor_MessageReceived;
         }
 
         #region OnEvents
@@ -169,9 +169,9 @@ namespace Cylerio.ASE.CommunicationLibrary.Incoming
         }
         #endregion
 
-        private void TcpClient_MessageReceived(object sender, Cylerio.CommonLibrary.EventArgsCollection.ItemEventArgs<Message> e1)
+        private void MessageProcessor_MessageReceived(object sender, Cylerio.CommonLibrary.EventArgsCollection.ItemEventArgs<Message> e)
         {
-            ProcessMessage(e1.Item);
+            ProcessMessage(e.Item);
         }
 
         private void ProcessMessage(Message message)
@@ -298,9 +298,9 @@ namespace Cylerio.ASE.CommunicationLibrary.Incoming
                             _messageProcessor.Send(answer);
 
                             DbStatus dbStatus;
-                            string message1;
-                            DbMessageLibrary.GetDbStatusChangedData(message.GetMessageElement(), out dbStatus, out message1);
-                            OnDbStatusChanged(new DbStatusEventArgs(dbStatus, message1));
+                            string statusMessage;
+                            DbMessageLibrary.GetDbStatusChangedData(message.GetMessageElement(), out dbStatus, out statusMessage);
+                            OnDbStatusChanged(new DbStatusEventArgs(dbStatus, statusMessage));
                         }
                         break;
                     case "ConfigurationSettingsChanged":
@@ -485,8 +485,8 @@ namespace Cylerio.ASE.CommunicationLibrary.Incoming
                     case "GetSmsList":
                         break;
                     default:
-                        Message unkown = Message.CreateUnknownMessageAnswer(_serverId, messageID);
-                        _messageProcessor.Send(unkown);
+                        Message unknownAnswer = Message.CreateUnknownMessageAnswer(_serverId, messageID);
+                        _messageProcessor.Send(unknownAnswer);
                         break;
                 }
             }
