@@ -164,8 +164,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateCreateAseServerAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -215,8 +214,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateDeleteAseServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -288,8 +286,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateUpdateAseServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -481,8 +478,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateAseServerListChangedAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -558,8 +554,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateCreateBackupAseServerAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -624,8 +619,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateCreateBackupAseServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -677,8 +671,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateDeleteBackupAseServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -715,8 +708,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateDeleteBackupAseServersByAseServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -752,8 +744,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateDeleteBackupAseServersByBackupAseServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -804,8 +795,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateUpdateBackupAseServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -926,8 +916,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateAddMsServersToAseServerAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -965,12 +954,12 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 								switch (grandchild.Name)
 								{
 									case "MSServerId":
-										int mypId;
-										if (!int.TryParse(grandchild.InnerText, out mypId))
+										int parsedId;
+										if (!int.TryParse(grandchild.InnerText, out parsedId))
 										{
 											continue;
 										}
-										id = mypId;
+										id = parsedId;
 										break;
 
 									case "Index":
@@ -1036,8 +1025,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateRemoveMsServersFromAseServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -1058,12 +1046,12 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 					switch (grandchild.Name)
 					{
 						case "ServerNameId":
-							int mypId;
-							if (!int.TryParse(grandchild.InnerText, out mypId))
+							int parsedId;
+							if (!int.TryParse(grandchild.InnerText, out parsedId))
 							{
 								continue;
 							}
-							id = mypId;
+							id = parsedId;
 							break;
 
 						case "MSServerId":
@@ -1106,8 +1094,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateRemoveAseMsServersByAseServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -1143,8 +1130,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateRemoveAseMsServersByMsServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -1207,8 +1193,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateUpdateAseMsServersIndexesAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -1246,12 +1231,12 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 								switch (grandchild.Name)
 								{
 									case "MSServerId":
-										int mypId;
-										if (!int.TryParse(grandchild.InnerText, out mypId))
+										int parsedId;
+										if (!int.TryParse(grandchild.InnerText, out parsedId))
 										{
 											continue;
 										}
-										id = mypId;
+										id = parsedId;
 										break;
 
 									case "Index":
@@ -1317,8 +1302,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateAddTemplatesToAseServerAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -1396,8 +1380,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateRemoveTemplatesFromAseServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -1418,12 +1401,12 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 					switch (grandchild.Name)
 					{
 						case "ServerNameId":
-							int mypId;
-							if (!int.TryParse(grandchild.InnerText, out mypId))
+							int parsedId;
+							if (!int.TryParse(grandchild.InnerText, out parsedId))
 							{
 								continue;
 							}
-							id = mypId;
+							id = parsedId;
 							break;
 
 						case "MSServerId":
@@ -1466,8 +1449,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateRemoveAseServersTemplatesByAseServersAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>
@@ -1503,8 +1485,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 		/// <returns>Answer message</returns>
 		public static Message CreateRemoveAseServersTemplatesByTemplatesAnswer(string serverId, string messageId)
 		{
-			Message returnMessage = Message.CreateStandardAnswer(serverId, messageId);
-			return returnMessage;
+			return Message.CreateStandardAnswer(serverId, messageId);
 		}
 
 		/// <summary>

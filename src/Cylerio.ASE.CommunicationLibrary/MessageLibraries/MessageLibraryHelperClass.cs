@@ -67,9 +67,9 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                                 break;
                         }
                     }
-                    catch (Exception esce)
+                    catch (Exception ex)
                     {
-                        Logger.LogException(esce);
+                        Logger.LogException(ex);
                     }
                 }
             }

@@ -67,14 +67,12 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateGetSitesBySiteIdsMessage(string serverId, string messageId, IList<int> idList)
         {
-            Message createGetSitesBySiteIdsMessage = CreateGetSitesBySiteIdsMessage(serverId, messageId, GetSitesBySiteIdsTag, "SiteId", idList);
-            return createGetSitesBySiteIdsMessage;
+            return CreateGetSitesBySiteIdsMessage(serverId, messageId, GetSitesBySiteIdsTag, "SiteId", idList);
         }
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateGetSitesBySiteIdsAnswer(string serverId, string messageId, List<Site> siteList)
         {
-            Message createGetSitesBySiteIdsAnswer = CreateGetSitesBySiteIdsAnswer(serverId, messageId, GetSitesBySiteIdsTag, siteList);
-            return createGetSitesBySiteIdsAnswer;
+            return CreateGetSitesBySiteIdsAnswer(serverId, messageId, GetSitesBySiteIdsTag, siteList);
         }
 
         public static void GetGetSitesBySiteIdsData(XmlElement element, out List<int> siteIdList)
@@ -98,14 +96,12 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 }
             }
 
-            Message message = new Message(serverId, messageId, xmlDocument.InnerXml);
-            return message;
+            return new Message(serverId, messageId, xmlDocument.InnerXml);
         }
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateGetSitesAnswer(string serverId, string messageId, List<SiteInfo> siteList)
         {
-            Message createGetSitesAnswer = CreateGetSitesBySiteIdsAnswer(serverId, messageId, GetSitesTag, siteList);
-            return createGetSitesAnswer;
+            return CreateGetSitesBySiteIdsAnswer(serverId, messageId, GetSitesTag, siteList);
         }
 
         public static void GetGetSitesData(XmlElement element, out List<int> siteIdList, out List<int> domainIdList)
@@ -143,14 +139,12 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateGetSitesByMsSiteIdsMessage(string serverId, string messageId, IList<int> idList)
         {
-            Message createGetSitesBySiteIdsMessage = CreateGetSitesBySiteIdsMessage(serverId, messageId, GetSitesByMsSiteIdsTag, "MSSiteId", idList);
-            return createGetSitesBySiteIdsMessage;
+            return CreateGetSitesBySiteIdsMessage(serverId, messageId, GetSitesByMsSiteIdsTag, "MSSiteId", idList);
         }
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateGetSitesByMsSiteIdsAnswer(string serverId, string messageId, List<SiteInfo> siteList)
         {
-            Message createGetSitesBySiteIdsAnswer = CreateGetSitesBySiteIdsAnswer(serverId, messageId, GetSitesByMsSiteIdsTag, siteList);
-            return createGetSitesBySiteIdsAnswer;
+            return CreateGetSitesBySiteIdsAnswer(serverId, messageId, GetSitesByMsSiteIdsTag, siteList);
         }
 
         public static void GetGetSitesByMsSiteIdsData(XmlElement element, out List<int> siteIdList)
@@ -160,14 +154,12 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateGetSitesByMsDomainIdsMessage(string serverId, string messageId, IList<int> idList)
         {
-            Message createGetSitesBySiteIdsMessage = CreateGetSitesBySiteIdsMessage(serverId, messageId, GetSitesByMsDomainIdsTag, "MsDomainId", idList);
-            return createGetSitesBySiteIdsMessage;
+            return CreateGetSitesBySiteIdsMessage(serverId, messageId, GetSitesByMsDomainIdsTag, "MsDomainId", idList);
         }
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateGetSitesByMsDomainIdsAnswer(string serverId, string messageId, List<SiteInfo> siteList)
         {
-            Message createGetSitesBySiteIdsAnswer = CreateGetSitesBySiteIdsAnswer(serverId, messageId, GetSitesByMsDomainIdsTag, siteList);
-            return createGetSitesBySiteIdsAnswer;
+            return CreateGetSitesBySiteIdsAnswer(serverId, messageId, GetSitesByMsDomainIdsTag, siteList);
         }
 
         public static void GetGetSitesByMsDomainIdsData(XmlElement element, out List<int> siteIdList)
@@ -188,8 +180,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 baseElement.SetAttribute("Version", "2");
             }
             XmlDocument xmlDocument = baseElement.OwnerDocument;
-            Message message = new Message(serverId, messageId, xmlDocument.InnerXml);
-            return message;
+            return new Message(serverId, messageId, xmlDocument.InnerXml);
         }
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateGetASSitesAnswer(
@@ -227,10 +218,10 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                             {
                                 if (site.DomainId == domain.MsgServerDomainId)
                                 {
-                                    XmlElement siteElemnt = site.SerializeMsSiteObject(xmlDocument);
-                                    if (siteElemnt != null)
+                                    XmlElement siteElement = site.SerializeMsSiteObject(xmlDocument);
+                                    if (siteElement != null)
                                     {
-                                        domainElement.AppendChild(siteElemnt);
+                                        domainElement.AppendChild(siteElement);
                                     }
                                 }
                             }
@@ -244,17 +235,16 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 {
                     foreach (Site site in siteList)
                     {
-                        XmlElement siteElemnt = site.SerializeMsSiteObject(xmlDocument);
-                        if (siteElemnt != null)
+                        XmlElement siteElement = site.SerializeMsSiteObject(xmlDocument);
+                        if (siteElement != null)
                         {
-                            baseElement.AppendChild(siteElemnt);
+                            baseElement.AppendChild(siteElement);
                         }
                     }
                 }
             }
 
-            Message message = new Message(serverId, messageId, xmlDocument.InnerXml);
-            return message;
+            return new Message(serverId, messageId, xmlDocument.InnerXml);
         }
 
         public static void GetGetASSitesData(XmlElement parentElement, out List<Site> siteList)
@@ -393,14 +383,12 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 }
             }
 
-            Message message = new Message(serverId, messageId, xmlDocument.InnerXml);
-            return message;
+            return new Message(serverId, messageId, xmlDocument.InnerXml);
         }
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateASSiteListChangedAnswer(string serverId, string messageId)
         {
-            Message message = Message.CreateStandardAnswer(serverId, messageId);
-            return message;
+            return Message.CreateStandardAnswer(serverId, messageId);
         }
 
         public static void GetASSiteListChangedData(XmlElement element, 
@@ -410,35 +398,35 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
             removedSiteList = new List<Site>();
             changedSiteList = new List<Site>();
 
-            foreach (XmlElement element1 in element)
+            foreach (XmlElement listElement in element)
             {
-                if (element1.Name == "Added")
+                if (listElement.Name == "Added")
                 {
-                    foreach (XmlElement element2 in element1)
+                    foreach (XmlElement siteElement in listElement)
                     {
-                        Site site = GetSite(element2);
+                        Site site = GetSite(siteElement);
                         if (site != null)
                         {
                             addedSiteList.Add(site);
                         }
                     }
                 }
-                if (element1.Name == "Removed")
+                if (listElement.Name == "Removed")
                 {
-                    foreach (XmlElement element2 in element1)
+                    foreach (XmlElement siteElement in listElement)
                     {
-                        Site site = GetSite(element2);
+                        Site site = GetSite(siteElement);
                         if (site != null)
                         {
                             removedSiteList.Add(site);
                         }
                     }
                 }
-                if (element1.Name == "Changed")
+                if (listElement.Name == "Changed")
                 {
-                    foreach (XmlElement element2 in element1)
+                    foreach (XmlElement siteElement in listElement)
                     {
-                        Site site = GetSite(element2);
+                        Site site = GetSite(siteElement);
                         if (site != null)
                         {
                             changedSiteList.Add(site);
@@ -498,14 +486,12 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 }
             }
 
-            Message message = new Message(serverId, messageId, xmlDocument.InnerXml);
-            return message;
+            return new Message(serverId, messageId, xmlDocument.InnerXml);
         }
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateSiteListChangedAnswer(string serverId, string messageId)
         {
-            Message message = Message.CreateStandardAnswer(serverId, messageId);
-            return message;
+            return Message.CreateStandardAnswer(serverId, messageId);
         }
 
         public static void GetSiteListChangedData(XmlElement element, out List<Site> siteList, out ListChangedType type)
@@ -513,29 +499,29 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
             siteList = new List<Site>();
             type = ListChangedType.Reset;
 
-            foreach (XmlElement element1 in element)
+            foreach (XmlElement listElement in element)
             {
-                foreach (XmlElement element2 in element1)
+                foreach (XmlElement siteElement in listElement)
                 {
-                    Site site = Site.DeSerializeObject(element2);
+                    Site site = Site.DeSerializeObject(siteElement);
                     if (site != null)
                     {
                         siteList.Add(site);
                     }
                 }
-                if (element1.Name == "Added")
+                if (listElement.Name == "Added")
                 {
                     type = ListChangedType.ItemAdded;
                 }
-                if (element1.Name == "Removed")
+                if (listElement.Name == "Removed")
                 {
                     type = ListChangedType.ItemDeleted;
                 }
-                if (element1.Name == "Changed")
+                if (listElement.Name == "Changed")
                 {
                     type = ListChangedType.ItemChanged;
                 }
-                if (element1.Name == "Reset")
+                if (listElement.Name == "Reset")
                 {
                     type = ListChangedType.Reset;
                 }
@@ -559,23 +545,21 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 baseElement.AppendChild(siteElement);
             }
 
-            Message message = new Message(serverId, messageId, xmlDocument.InnerXml);
-            return message;
+            return new Message(serverId, messageId, xmlDocument.InnerXml);
         }
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateCreateSiteAnswer(string serverId, string messageId)
         {
-            Message message = Message.CreateStandardAnswer(serverId, messageId);
-            return message;
+            return Message.CreateStandardAnswer(serverId, messageId);
         }
 
         public static void GetCreateSiteData(XmlElement element, out List<Site> siteList)
         {
             siteList = new List<Site>();
 
-            foreach (XmlElement element1 in element)
+            foreach (XmlElement siteElement in element)
             {
-                Site site = Site.DeSerializeObject(element1);
+                Site site = Site.DeSerializeObject(siteElement);
                 siteList.Add(site);
             }
         }
@@ -600,25 +584,23 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 }
             }
 
-            Message message = new Message(serverId, messageId, xmlDocument.InnerXml);
-            return message;
+            return new Message(serverId, messageId, xmlDocument.InnerXml);
         }
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateDeleteSiteAnswer(string serverId, string messageId)
         {
-            Message message = Message.CreateStandardAnswer(serverId, messageId);
-            return message;
+            return Message.CreateStandardAnswer(serverId, messageId);
         }
 
         public static void GetDeleteSiteData(XmlElement element, out List<int> siteIds)
         {
             siteIds = new List<int>();
-            foreach (XmlElement element1 in element)
+            foreach (XmlElement siteElement in element)
             {
-                if (element1.Name == "Site")
+                if (siteElement.Name == "Site")
                 {
                     int i;
-                    int.TryParse(element1.InnerText, out i);
+                    int.TryParse(siteElement.InnerText, out i);
                     siteIds.Add(i);
                 }
             }
@@ -641,23 +623,21 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 baseElement.AppendChild(siteElement);
             }
 
-            Message message = new Message(serverId, messageId, xmlDocument.InnerXml);
-            return message;
+            return new Message(serverId, messageId, xmlDocument.InnerXml);
         }
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateUpdateSiteAnswer(string serverId, string messageId)
         {
-            Message message = Message.CreateStandardAnswer(serverId, messageId);
-            return message;
+            return Message.CreateStandardAnswer(serverId, messageId);
         }
 
         public static void GetUpdateSiteData(XmlElement element, out List<Site> siteList)
         {
             siteList = new List<Site>();
 
-            foreach (XmlElement element1 in element)
+            foreach (XmlElement siteElement in element)
             {
-                Site site = Site.DeSerializeObject(element1);
+                Site site = Site.DeSerializeObject(siteElement);
                 siteList.Add(site);
             }
         }
@@ -670,8 +650,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
             string serverId,
             string messageId, int groupId)
         {
-            Message message = CreateGetSitesBySiteIdsMessage(serverId, messageId, GetAvailableSitesTag, "GroupId", new List<int> { groupId });
-            return message;
+            return CreateGetSitesBySiteIdsMessage(serverId, messageId, GetAvailableSitesTag, "GroupId", new List<int> { groupId });
         }
 
         public static Cylerio.ASE.DataModel.Communication.Message CreateGetAvailableSitesAnswer(
@@ -679,8 +658,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
             string messageId, 
             List<Site> siteList)
         {
-            Message message = CreateGetSitesBySiteIdsAnswer(serverId, messageId, GetAvailableSitesTag, siteList);
-            return message;
+            return CreateGetSitesBySiteIdsAnswer(serverId, messageId, GetAvailableSitesTag, siteList);
         }
 
         public static void GetSiteListAvailableSitesData(XmlElement element, out int groupId)
@@ -729,8 +707,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                     siteName = element.InnerText;
                 }
             }
-            Site site = new Site(0, siteId, siteName, 0, 0, 0, domainId, false, false, false, false);
-            return site;
+            return new Site(0, siteId, siteName, 0, 0, 0, domainId, false, false, false, false);
         }
 
         private static Cylerio.ASE.DataModel.Communication.Message CreateGetSitesBySiteIdsMessage(
@@ -754,8 +731,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 }
             }
 
-            Message message = new Message(serverId, messageId, xmlDocument.InnerXml);
-            return message;
+            return new Message(serverId, messageId, xmlDocument.InnerXml);
         }
 
         private static Cylerio.ASE.DataModel.Communication.Message CreateGetSitesBySiteIdsAnswer(
@@ -782,8 +758,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 }
             }
 
-            Message message = new Message(serverId, messageId, xmlDocument.InnerXml);
-            return message;
+            return new Message(serverId, messageId, xmlDocument.InnerXml);
         }
 
         private static Message CreateGetSitesBySiteIdsAnswer(
@@ -842,8 +817,7 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 baseElement.InnerXml = sw.ToString();
             }
 
-            Message message = new Message(serverId, messageId, xmlDocument.InnerXml);
-            return message;
+            return new Message(serverId, messageId, xmlDocument.InnerXml);
         }
 
         public static void GetGetSitesBySiteIdsData(XmlElement element, string idTag, out List<int> idList)

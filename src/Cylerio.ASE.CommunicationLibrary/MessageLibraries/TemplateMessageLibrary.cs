@@ -277,14 +277,14 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
                 // fill with informations
                 if (templateList != null)
                 {
-                    foreach (Template elem in templateList)
+                    foreach (Template template in templateList)
                     {
-                        if (elem == null)
+                        if (template == null)
                         {
                             continue;
                         }
 
-                        System.Xml.XmlElement templateElem = elem.SerializeObject(doc);
+                        System.Xml.XmlElement templateElem = template.SerializeObject(doc);
                         if (templateElem != null)
                         {
                             typeElem.AppendChild(templateElem);
@@ -367,9 +367,9 @@ namespace Cylerio.ASE.CommunicationLibrary.MessageLibraries
             if (list != null && list.Count > 0)
             {
                 // fill with informations
-                foreach (Template elem in list)
+                foreach (Template template in list)
                 {
-                    System.Xml.XmlElement templateElem = elem.SerializeObject(doc);
+                    System.Xml.XmlElement templateElem = template.SerializeObject(doc);
                     if (templateElem != null)
                     {
                         messageElement.AppendChild(templateElem);

@@ -338,8 +338,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Outgoing
                 string messageId = Message.GenerateMessageId();
                 Message newMessage = GroupMessageLibrary.CreateGetGroupsMessage(_serverId, messageId, (IList<int>) null);
 
-                Message message = _messageProcessor.SendAndWaitForAnswer(newMessage);
-                return message;
+                return _messageProcessor.SendAndWaitForAnswer(newMessage);
             }
             catch (Exception ex)
             {
@@ -355,8 +354,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Outgoing
             {
                 string messageId = Message.GenerateMessageId();
                 Message newMessage = GroupMessageLibrary.CreateGetGroupsMessage(_serverId, messageId, groupIdList);
-                Message message = _messageProcessor.SendAndWaitForAnswer(newMessage);
-                return message;
+                return _messageProcessor.SendAndWaitForAnswer(newMessage);
             }
             catch (Exception ex)
             {
@@ -372,8 +370,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Outgoing
             {
                 string messageId = Message.GenerateMessageId();
                 Message newMessage = GroupMessageLibrary.CreateGetGroupsByMsDomainIdsMessage(_serverId, messageId, msDomainIdList, programType);
-                Message message = _messageProcessor.SendAndWaitForAnswer(newMessage);
-                return message;
+                return _messageProcessor.SendAndWaitForAnswer(newMessage);
             }
             catch (Exception ex)
             {
