@@ -130,15 +130,15 @@ namespace Cylerio.ASE.DataModel.Alerts
         public bool AddLanguageItem(IAlertLanguageItemExternal languageItem)
         {
             // remove item if exists
-            var l = (LanguageItemBase)languageItem;
-            var alertLanguageItem = GetLanguageItem(l.CountryCode, l.LanguageCode);
+            var item = (LanguageItemBase)languageItem;
+            var alertLanguageItem = GetLanguageItem(item.CountryCode, item.LanguageCode);
             if (alertLanguageItem != null)
             {
                 LanguageItemList.Remove(alertLanguageItem);
             }
 
             // add item
-            LanguageItemList.Add(l);
+            LanguageItemList.Add(item);
 
             return true;
         }

@@ -620,9 +620,9 @@ namespace Cylerio.ASE.DataModel.Alerts
 			if (!string.IsNullOrEmpty(OutputSms))
 				return;
 			// Build XML representation of outputs
-			var sr = new StringWriter();
+			var stringWriter = new StringWriter();
 			var settings = new XmlWriterSettings { Encoding = Encoding.UTF8, OmitXmlDeclaration = true };
-			using (XmlWriter writer = XmlWriter.Create(sr, settings))
+			using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
 			{
 				writer.WriteStartElement(TagLibrary.LanguageItemsTag);
 				foreach (var languageItem in LanguageItemList)
@@ -641,7 +641,7 @@ namespace Cylerio.ASE.DataModel.Alerts
 
 				writer.WriteEndElement();
 			}
-			OutputSms = sr.ToString();
+			OutputSms = stringWriter.ToString();
 		}
 
 		public virtual void BuildSmartphoneMessages(SmartphoneConfigSettings smartphoneConfigSettings)
@@ -649,9 +649,9 @@ namespace Cylerio.ASE.DataModel.Alerts
 			if (!string.IsNullOrEmpty(OutputSmartphone))
 				return;
 			// Build XML representation of outputs
-			var sr = new StringWriter();
+			var stringWriter = new StringWriter();
 			var settings = new XmlWriterSettings { Encoding = Encoding.UTF8, OmitXmlDeclaration = true };
-			using (XmlWriter writer = XmlWriter.Create(sr, settings))
+			using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
 			{
 				writer.WriteStartElement(TagLibrary.LanguageItemsTag);
 				foreach (var languageItem in LanguageItemList)
@@ -692,7 +692,7 @@ namespace Cylerio.ASE.DataModel.Alerts
 
 				writer.WriteEndElement();
 			}
-			OutputSmartphone = sr.ToString();
+			OutputSmartphone = stringWriter.ToString();
 		}
 
 		/// <summary>

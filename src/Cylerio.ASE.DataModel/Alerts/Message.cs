@@ -114,9 +114,9 @@ namespace Cylerio.ASE.DataModel.Alerts
                                 break;
                         }
                     }
-                    catch (Exception te)
+                    catch (Exception ex)
                     {
-                        Logger.LogException(te);
+                        Logger.LogException(ex);
                     }
                 }
             }

@@ -24,7 +24,7 @@ namespace Cylerio.ASE.DataModel.Alerts
         public static SmartphoneAlertBody DeserializeSmartphoneAlertBody(XmlReader reader)
         {
             string tagName = null;
-            SmartphoneAlertBody sab = new SmartphoneAlertBody();
+            SmartphoneAlertBody smartphoneAlertBody = new SmartphoneAlertBody();
             while (reader.Read())
             {
                 try
@@ -35,8 +35,8 @@ namespace Cylerio.ASE.DataModel.Alerts
                         tagName = reader.Name;
                         if (tagName == "ISource")
                         {
-                            sab.IsISource = true;
-                            sab.SourceMessageBodyItem = MessageBodyItem.Deserialize(reader.ReadSubtree());
+                            smartphoneAlertBody.IsISource = true;
+                            smartphoneAlertBody.SourceMessageBodyItem = MessageBodyItem.Deserialize(reader.ReadSubtree());
                         }
                     }
                     else if ((nType == XmlNodeType.Text) || (nType == XmlNodeType.CDATA))
@@ -44,19 +44,19 @@ namespace Cylerio.ASE.DataModel.Alerts
                         switch (tagName)
                         {
                             case "ESource":
-                                sab.ESource = reader.Value;
+                                smartphoneAlertBody.ESource = reader.Value;
                                 break;
                             case "IphonePayload":
-                                sab._smartphonePayLoads[SmartphoneKind.Iphone] = reader.Value;
+                                smartphoneAlertBody._smartphonePayLoads[SmartphoneKind.Iphone] = reader.Value;
                                 break;
                             case "AndroidPayload":
-                                sab._smartphonePayLoads[SmartphoneKind.Android] = reader.Value;
+                                smartphoneAlertBody._smartphonePayLoads[SmartphoneKind.Android] = reader.Value;
                                 break;
                             case "WindowsAppPayload":
-                                sab._smartphonePayLoads[SmartphoneKind.WindowsApp] = reader.Value;
+                                smartphoneAlertBody._smartphonePayLoads[SmartphoneKind.WindowsApp] = reader.Value;
                                 break;
                             case "WindowsPhonePayload":
-                                sab._smartphonePayLoads[SmartphoneKind.WindowsPhone] = reader.Value;
+                                smartphoneAlertBody._smartphonePayLoads[SmartphoneKind.WindowsPhone] = reader.Value;
                                 break;
                         }
                     }
@@ -66,7 +66,7 @@ namespace Cylerio.ASE.DataModel.Alerts
                     Logger.LogException(ex);
                 }
             }
-            return sab;
+            return smartphoneAlertBody;
         }
 
         private readonly Dictionary<SmartphoneKind, string> _smartphonePayLoads = new Dictionary<SmartphoneKind, string>();
