@@ -591,10 +591,10 @@ namespace Cylerio.ASE.DataModel.Emails
 				var errorEmailItems = new List<IEmail>();
 				for (int id = 0; id < invalidRecipients.InnerExceptions.Length; id++)
 				{
-					var er = new EmailError(job.Id.ToString(), invalidRecipients.InnerExceptions[id], "Email");
-				    er.AddressList.Add(invalidRecipients.InnerExceptions[id].FailedRecipient);
+					var emailError = new EmailError(job.Id.ToString(), invalidRecipients.InnerExceptions[id], "Email");
+				    emailError.AddressList.Add(invalidRecipients.InnerExceptions[id].FailedRecipient);
 					
-					job.AddError(er);
+					job.AddError(emailError);
 
 					var emailItems = GetEmail(invalidRecipients.InnerExceptions[id].FailedRecipient, successfulItems);
 					errorEmailItems.AddRange(emailItems);

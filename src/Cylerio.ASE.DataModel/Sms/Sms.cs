@@ -163,13 +163,13 @@ namespace Cylerio.ASE.DataModel.Sms
                 else
                 {
 
-                    int phoneSegNumXLength = x.PhoneNumber.Length;
-                    int retval = phoneSegNumXLength.CompareTo(y.PhoneNumber.Length);
+                    int lengthX = x.PhoneNumber.Length;
+                    int lengthComparison = lengthX.CompareTo(y.PhoneNumber.Length);
 
-                    if (retval == 0)
+                    if (lengthComparison == 0)
                         return x.PhoneNumber.CompareTo(y.PhoneNumber);
                     else
-                        return retval;
+                        return lengthComparison;
                 }
             }
         }

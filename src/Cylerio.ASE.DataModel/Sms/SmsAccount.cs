@@ -495,9 +495,9 @@ namespace Cylerio.ASE.DataModel.Sms
                     }
                     if (!phoneNumberIsCorrect)
                     {
-                        var error2 = new SmsError(job.Id.ToString(), "Sms", "Phone number is invalid");
-                        error2.AddressList.Add(smsItem.PhoneNumber);
-                        job.AddError(error2);
+                        var smsError = new SmsError(job.Id.ToString(), "Sms", "Phone number is invalid");
+                        smsError.AddressList.Add(smsItem.PhoneNumber);
+                        job.AddError(smsError);
                         job.IncreaseDoneWithErrorListCount(1);
                         wrongPhoneNumberList.Add(smsItem);
                     }
@@ -585,12 +585,12 @@ namespace Cylerio.ASE.DataModel.Sms
 
                     if (error)
                     {
-                        var error2 = new SmsError(job.Id.ToString(), "Sms", erroDescription);
+                        var smsError = new SmsError(job.Id.ToString(), "Sms", erroDescription);
                         foreach (ISms item in itemListToSend)
                         {
-                            error2.AddressList.Add(item.PhoneNumber);
+                            smsError.AddressList.Add(item.PhoneNumber);
                         }
-                        job.AddError(error2);
+                        job.AddError(smsError);
                         if (somethingIsWrong)
                         {
                             job.AddToRetryList(itemListToSend);

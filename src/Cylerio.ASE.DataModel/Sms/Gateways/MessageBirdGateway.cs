@@ -100,25 +100,25 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
         public override string DoSmsJob(SmsJob job, IList<ISms> smsJobList, string userName, string password, string from)
         {
             string result = null;
-            string parStr = CreateParametersString(job.Message, smsJobList, userName, password, from);
+            string parameterString = CreateParametersString(job.Message, smsJobList, userName, password, from);
 
             if (Constants.LogSms)
             {
-                string tempStr = "";
+                string extraString = "";
                 if (_networkSettings.AuthenticationSettings != null)
                 {
-                    tempStr += " " + _networkSettings.AuthenticationSettings;
+                    extraString += " " + _networkSettings.AuthenticationSettings;
                 }
                 if (_networkSettings.ProxySettings != null)
                 {
-                    tempStr += " " + _networkSettings.ProxySettings;
+                    extraString += " " + _networkSettings.ProxySettings;
                 }
-                Logger.LogInformation("Gateway: " + gateway + tempStr);
+                Logger.LogInformation("Gateway: " + gateway + extraString);
             }
 
             if (!Constants.SimulateSmsSending)
             {
-                byte[] bodyBytes = Encoding.UTF8.GetBytes(parStr);
+                byte[] bodyBytes = Encoding.UTF8.GetBytes(parameterString);
                 var httpWebRequest = (HttpWebRequest)WebRequest.Create(gateway);
                 httpWebRequest.ContentLength = bodyBytes.Length;
                 httpWebRequest.Method = "POST";
@@ -133,17 +133,16 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
 
                 using (WebResponse response = httpWebRequest.GetResponse())
                 {
-                    using (var sr = new StreamReader(response.GetResponseStream()))
+                    using (var streamReader = new StreamReader(response.GetResponseStream()))
                     {
-                        result = Convert.ToString(sr.ReadToEnd());
+                        result = Convert.ToString(streamReader.ReadToEnd());
                         int code;
                         int.TryParse(result, out code);
                         SmsErrorCode resultCode = GetErrorCode(code);
                         result = resultCode == SmsErrorCode.Success ? null : TranslateErrorCode(resultCode);
                         if (resultCode == SmsErrorCode.Wrong_Recipients)
                         {
-                            var ex = new SmsException(result, resultCode);
-                            throw ex;
+                            throw new SmsException(result, resultCode);
                         }
                         if (Constants.LogSms)
                         {

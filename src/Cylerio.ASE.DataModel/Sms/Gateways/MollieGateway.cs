@@ -30,32 +30,32 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
         public override string DoSmsJob(SmsJob job, IList<ISms> smsJobList, string userName, string password, string from)
         {
             string result = null;
-            string parStr = CreateParametersString(job.Message, smsJobList, userName, password, from);
+            string parameterString = CreateParametersString(job.Message, smsJobList, userName, password, from);
             if (Constants.LogSms)
             {
-                string tempStr = "";
+                string extraString = "";
                 if (_networkSettings.AuthenticationSettings != null)
                 {
-                    tempStr += " " + _networkSettings.AuthenticationSettings;
+                    extraString += " " + _networkSettings.AuthenticationSettings;
                 }
                 if (_networkSettings.ProxySettings != null)
                 {
-                    tempStr += " " + _networkSettings.ProxySettings;
+                    extraString += " " + _networkSettings.ProxySettings;
                 }
-                Logger.LogInformation("Gateway: " + gateway + tempStr);
+                Logger.LogInformation("Gateway: " + gateway + extraString);
             }
 
             if (!Constants.SimulateSmsSending)
             {
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(gateway + "?" + parStr);
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(gateway + "?" + parameterString);
                 httpWebRequest.Method = "GET";
                 httpWebRequest.Credentials = CreateCredentials(_networkSettings.AuthenticationSettings);
                 httpWebRequest.Proxy = CreateProxy(_networkSettings.ProxySettings);
 
                 using (WebResponse response = httpWebRequest.GetResponse())
                 {
-                    var sr = new StreamReader(response.GetResponseStream());
-                    result = Convert.ToString(sr.ReadToEnd());
+                    var streamReader = new StreamReader(response.GetResponseStream());
+                    result = Convert.ToString(streamReader.ReadToEnd());
                     if (Constants.LogSms)
                     {
                         Logger.LogInformation("Result From Gateway: " + result);
@@ -65,13 +65,13 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
                     SmsErrorCode resultCode;
                     InterpreteResult(result, out numberOfRecipients, out resultCode);
                     result = resultCode == SmsErrorCode.Success ? null : TranslateErrorCode(resultCode);
-                    sr.Close();
+                    streamReader.Close();
                     response.Close();
                 }
             }
             else
             {
-                Logger.LogInformation(("Simulating sending sms."));
+                Logger.LogInformation("Simulating sending sms.");
             }
             return result;
         }

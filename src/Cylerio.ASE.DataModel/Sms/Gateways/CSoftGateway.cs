@@ -46,8 +46,8 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
 
         public static string GetDescription(Enum value)
         {
-            FieldInfo fi = value.GetType().GetField(value.ToString());
-            var attributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
+            FieldInfo fieldInfo = value.GetType().GetField(value.ToString());
+            var attributes = (DescriptionAttribute[])fieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
             if ((attributes != null) && (attributes.Length > 0))
                 return attributes[0].Description;
@@ -68,9 +68,9 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
             request.ContentLength = length;
             request.Timeout = 10000;
 
-            using (var myWriter = new StreamWriter(request.GetRequestStream()))
+            using (var requestWriter = new StreamWriter(request.GetRequestStream()))
             {
-                myWriter.Write(parameters);
+                requestWriter.Write(parameters);
             }
 
             string result;
@@ -104,11 +104,11 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
 
                     if (element != null)
                     {
-                        foreach (XmlElement el in element)
+                        foreach (XmlElement parameterElement in element)
                         {
-                            if (el.Name == "deliveryServiceOption")
+                            if (parameterElement.Name == "deliveryServiceOption")
                             {
-                                deliveryServiceOption = (DeliveryServiceOption)int.Parse(el.InnerText);
+                                deliveryServiceOption = (DeliveryServiceOption)int.Parse(parameterElement.InnerText);
                             }
                         }
                     }
@@ -122,7 +122,7 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
 
         protected override string CreateParametersString(string message, IList<ISms> numbers, string userName, string password, string from)
         {
-            var decMsg = DecodeMessage(message);
+            var encodedMessage = EncodeMessage(message);
 
             var msisdnsStr = "Username=" + WebUtility.UrlEncode(userName) +
                                 "&PIN=" + WebUtility.UrlEncode(password) +
@@ -136,15 +136,15 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
             }
 
             var parameters = msisdnsStr;
-            parameters += "&Message=" + decMsg;
+            parameters += "&Message=" + encodedMessage;
             parameters += "&DeliveryServiceOption=" + GetDescription(deliveryServiceOption);
 
             return parameters;
         }
 
-        private static string DecodeMessage(string msg)
+        private static string EncodeMessage(string msg)
         {
-            var decMsg = "";
+            var encodedMessage = "";
             for (var i = 0; i < msg.Length; i++)
             {
                 var letter = msg.Substring(i, 1);
@@ -201,9 +201,9 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
                     default:
                         break;
                 }
-                decMsg += letter;
+                encodedMessage += letter;
             }
-            return decMsg;
+            return encodedMessage;
         }
     }
 
@@ -239,15 +239,15 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
 
                     if (element != null)
                     {
-                        foreach (XmlElement el in element)
+                        foreach (XmlElement parameterElement in element)
                         {
-                            if (el.Name == "customerid")
+                            if (parameterElement.Name == "customerid")
                             {
-                                customerId = int.Parse(el.InnerText);
+                                customerId = int.Parse(parameterElement.InnerText);
                             }
-                            if (el.Name == "url")
+                            if (parameterElement.Name == "url")
                             {
-                                gateway = el.InnerText;
+                                gateway = parameterElement.InnerText;
                             }
                         }
                     }
@@ -334,33 +334,33 @@ namespace Cylerio.ASE.DataModel.Sms.Gateways
                 messagesEl.SetAttribute("PID", "25");
                 xmlDoc.AppendChild(messagesEl);
 
-                var customerEl = xmlDoc.CreateElement("CUSTOMER");
-                customerEl.SetAttribute("ID",
+                var childElement = xmlDoc.CreateElement("CUSTOMER");
+                childElement.SetAttribute("ID",
                                         customerId.ToString(
                                             CultureInfo.CurrentCulture.NumberFormat));
-                messagesEl.AppendChild(customerEl);
+                messagesEl.AppendChild(childElement);
 
-                customerEl = xmlDoc.CreateElement("USER");
-                customerEl.SetAttribute("LOGIN", userName);
-                customerEl.SetAttribute("PASSWORD", password);
-                messagesEl.AppendChild(customerEl);
+                childElement = xmlDoc.CreateElement("USER");
+                childElement.SetAttribute("LOGIN", userName);
+                childElement.SetAttribute("PASSWORD", password);
+                messagesEl.AppendChild(childElement);
 
                 var messageEl = xmlDoc.CreateElement("MSG");
                 messagesEl.AppendChild(messageEl);
 
-                customerEl = xmlDoc.CreateElement("FROM");
-                customerEl.InnerText = from;
-                messageEl.AppendChild(customerEl);
+                childElement = xmlDoc.CreateElement("FROM");
+                childElement.InnerText = from;
+                messageEl.AppendChild(childElement);
 
-                customerEl = xmlDoc.CreateElement("BODY");
-                customerEl.InnerText = TrimMessage(message);
-                messageEl.AppendChild(customerEl);
+                childElement = xmlDoc.CreateElement("BODY");
+                childElement.InnerText = TrimMessage(message);
+                messageEl.AppendChild(childElement);
 
                 foreach (var number in numbers)
                 {
-                    customerEl = xmlDoc.CreateElement("TO");
-                    customerEl.InnerText = number.PhoneNumber;
-                    messageEl.AppendChild(customerEl);
+                    childElement = xmlDoc.CreateElement("TO");
+                    childElement.InnerText = number.PhoneNumber;
+                    messageEl.AppendChild(childElement);
                 }
 
                 return xmlDoc.InnerXml;
