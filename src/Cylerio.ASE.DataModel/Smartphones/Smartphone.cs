@@ -302,8 +302,8 @@ namespace Cylerio.ASE.DataModel.Smartphones
                 if (GroupIdList != null && GroupIdList.Count > 0)
                 {
                     xmlWriter.WriteStartElement(Cylerio.ASE.DataModel.TagLibrary.GroupIdListTag);
-                    foreach (var c in GroupIdList)
-                        xmlWriter.WriteElementString("GroupId", c.ToString());
+                    foreach (var groupId in GroupIdList)
+                        xmlWriter.WriteElementString("GroupId", groupId.ToString());
                     xmlWriter.WriteEndElement();
                 }
                 xmlWriter.WriteEndElement();

@@ -36,10 +36,10 @@ namespace Cylerio.ASE.DataModel.Smartphones
                 }
                 else
                 {
-                    int retval = x.UniqueIdentifier.Length.CompareTo(y.UniqueIdentifier.Length);
-                    if (retval != 0)
+                    int lengthComparison = x.UniqueIdentifier.Length.CompareTo(y.UniqueIdentifier.Length);
+                    if (lengthComparison != 0)
                     {
-                        return retval;
+                        return lengthComparison;
                     }
                     else
                     {
