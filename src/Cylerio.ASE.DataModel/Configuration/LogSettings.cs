@@ -22,5 +22,10 @@ namespace Cylerio.ASE.DataModel.Configuration
         /// log XML messages
         /// </summary>
         public bool LogXmlMessages { get; set; }
+
+        public int LevelFilter { get; set; }
+        public string KindFilter { get; set; }
+        public int DeleteTimeInterval { get; set; }
+        public int DeleteNumberOfRecords { get; set; }
     }
 }
