@@ -148,11 +148,11 @@ namespace Cylerio.ASE.DataModel.DataObject
             var rangeList = new List<T>();
             lock (syncObject)
             {
-                int smsCount = Math.Min(count, todoList.Count);
-                if (smsCount > 0)
+                int itemCount = Math.Min(count, todoList.Count);
+                if (itemCount > 0)
                 {
-                    rangeList.AddRange(todoList.GetRange(0, smsCount));
-                    todoList.RemoveRange(0, smsCount);
+                    rangeList.AddRange(todoList.GetRange(0, itemCount));
+                    todoList.RemoveRange(0, itemCount);
                 }
             }
 
@@ -242,10 +242,10 @@ namespace Cylerio.ASE.DataModel.DataObject
 
         private IError GetError(IError error)
         {
-            foreach (IError tempError in errorList)
+            foreach (IError existingError in errorList)
             {
-                if (tempError.IsSameKind(error))
-                    return tempError;
+                if (existingError.IsSameKind(error))
+                    return existingError;
 
             }
             return null;
