@@ -59,8 +59,7 @@ namespace Cylerio.ASE.DataModel.Alerts.Content
             eSource = Convertor.TrimPhpDotNetUtf8(eSource);
 
             MessageBodyItem messageBodyItem = new MessageBodyItem(title, link, description, DateTime.MinValue, null);
-            AlertBody alertBody = new AlertBody(eSource, messageBodyItem);
-            return alertBody;
+            return new AlertBody(eSource, messageBodyItem);
         }
 
         public bool SetAlertBody(IAlertBody alertBody, string kind)
