@@ -88,8 +88,7 @@ namespace Cylerio.ASE.DataModel.Emails
 
         public IEmail CloneAsEmail()
         {
-            Email email = new Email(Id, Latitude, Longitude, Radius, Description, CountryCode, LanguageCode, GroupId, UserId, _emailAddress, UniqueIdentifier);
-            return email;
+            return new Email(Id, Latitude, Longitude, Radius, Description, CountryCode, LanguageCode, GroupId, UserId, _emailAddress, UniqueIdentifier);
         }
 
         public static Email DeSerializeObject(XmlElement element)
@@ -146,8 +145,7 @@ namespace Cylerio.ASE.DataModel.Emails
 
         public override OutputBaseObject Clone()
         {
-            Email email = new Email(Id, Latitude, Longitude, Radius, Description, CountryCode, LanguageCode, GroupId, UserId, _emailAddress, UniqueIdentifier);
-            return email;
+            return new Email(Id, Latitude, Longitude, Radius, Description, CountryCode, LanguageCode, GroupId, UserId, _emailAddress, UniqueIdentifier);
         }
     }
 }
