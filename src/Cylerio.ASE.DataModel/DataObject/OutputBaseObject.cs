@@ -245,8 +245,7 @@ namespace Cylerio.ASE.DataModel.DataObject
 
         public virtual OutputBaseObject Clone()
         {
-            OutputBaseObject outputBaseObject = new OutputBaseObject(Id, Latitude, Longitude, Radius, Description, CountryCode, LanguageCode);
-            return outputBaseObject;
+            return new OutputBaseObject(Id, Latitude, Longitude, Radius, Description, CountryCode, LanguageCode);
         }
 
         public void SyncOutputBaseObject(OutputBaseObject outputBaseObject)
