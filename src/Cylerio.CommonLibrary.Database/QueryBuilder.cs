@@ -249,11 +249,11 @@ namespace Cylerio.CommonLibrary.Database
         {
             
             List<KeyValuePair<string, string>> zipped = new List<KeyValuePair<string, string>>();
-            foreach (string s in columnNames)
+            foreach (string columnName in columnNames)
             {
-                KeyValuePair<string, string> tempKvp = new KeyValuePair<string, string>(s,"@" + s);
-                if(!zipped.Any(kvp => { return kvp.Key == tempKvp.Key || kvp.Value == tempKvp.Value; }))
-                    zipped.Add(tempKvp);
+                KeyValuePair<string, string> pair = new KeyValuePair<string, string>(columnName,"@" + columnName);
+                if(!zipped.Any(kvp => { return kvp.Key == pair.Key || kvp.Value == pair.Value; }))
+                    zipped.Add(pair);
             }
 
             return CreateUpdateBaseQuery(tableName, zipped.ToArray(), condition);
@@ -336,8 +336,7 @@ namespace Cylerio.CommonLibrary.Database
 
         public string CreateJoinQuery(string tableName1, string joinField, string tableName2, string onField)
         {
-            string q = tableName1 + " " + joinField + " " + tableName2 + " ON " + onField;
-            return q;
+            return tableName1 + " " + joinField + " " + tableName2 + " ON " + onField;
         }
 
 
