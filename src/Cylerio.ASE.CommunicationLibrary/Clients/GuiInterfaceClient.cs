@@ -1239,8 +1239,7 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
                     {
                         foreach (System.Xml.XmlElement element in xmlElement)
                         {
-                            var retMsServer = MsServer.DeSerializeObject(element);
-                            return retMsServer;
+                            return MsServer.DeSerializeObject(element);
                         }
                     }
                 }
