@@ -1672,10 +1672,10 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
                 }
 
                 if (ret)
+                {
                     SyncList(ListChangedType.ItemDeleted, socialMediaApps, ref _socialMediaApps);
-
-                if (ret)
                     break;
+                }
             }
 
             return ret;
@@ -1852,10 +1852,8 @@ namespace Cylerio.ASE.CommunicationLibrary.Clients
                 }
 
                 if (ret)
-                    SyncList(ListChangedType.ItemDeleted, domainEmailSettings, ref _domainEmailSettingsList);
-
-                if (ret)
                 {
+                    SyncList(ListChangedType.ItemDeleted, domainEmailSettings, ref _domainEmailSettingsList);
                     // DomainEmailSettings aren't part of the Domain class, so no domain events are raised for them; refresh the domains.
                     BaseIncomingMessagesClient.OnDomainListChanged(new ListChangedEventArgs<Domain>(GetDomains(), ListChangedType.Reset));
                     break;
